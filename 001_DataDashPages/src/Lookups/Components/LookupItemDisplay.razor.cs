@@ -1,0 +1,164 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using DataDash.IO.Extensions;
+using DataDash.IO.Model.Engine;
+using DataDash.Pages.Lookups.Components.Dialogs;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using MudBlazor;
+
+namespace DataDash.Pages.Lookups.Components
+{
+    /// <summary>
+    /// Shows one lookup entry in its own colours, with the search term highlighted and buttons to
+    /// edit or delete it; every change is persisted through SaveLookups.
+    /// </summary>
+    public class LookupItemDisplay : ComponentBase
+    {
+        private const string ItemIcon = "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><g opacity=\".3\"><rect height=\"14\" width=\"14\" x=\"5\" y=\"5\"/></g><g><path d=\"M3,3v18h18V3H3z M19,19H5V5h14V19z\"/></g></g>";
+        private const string EditIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M5 18.08V19h.92l9.06-9.06-.92-.92z\" opacity=\".3\"/><path d=\"M20.71 7.04c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.2-.2-.45-.29-.71-.29s-.51.1-.7.29l-1.83 1.83 3.75 3.75 1.83-1.83zM3 17.25V21h3.75L17.81 9.94l-3.75-3.75L3 17.25zM5.92 19H5v-.92l9.06-9.06.92.92L5.92 19z\"/>";
+        private const string DeleteIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M8 9h8v10H8z\" opacity=\".3\"/><path d=\"M15.5 4l-1-1h-5l-1 1H5v2h14V4zM6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM8 9h8v10H8V9z\"/>";
+
+        private LookupItem _item;
+
+        [Parameter]
+        public LookupItem Item
+        {
+            get => _item;
+            // The style string is built once, when the parameter is set, so later changes to the
+            // item's colours only show after Item is assigned again.
+            set
+            {
+                _item = value;
+                // Item must not be null here, because Background and Color are read at once when
+                // the parameter is assigned.
+                ColorStyling = "background-color: " + _item.Background.GetHexFromRgba8() + "; color: " + _item.Color.GetHexFromRgba8();
+            }
+        }
+
+        [Parameter]
+        public string SearchTerm { get; set; }
+
+        private string ColorStyling { get; set; }
+
+        [Inject]
+        private IDialogService DialogService { get; set; }
+
+        [Parameter]
+        public Action SaveLookups { get; set; }
+
+        [Parameter]
+        public LookupList SelectedLookup { get; set; }
+
+        private async Task EditItem()
+        {
+            // The dialog gets the same LookupItem instance, so its edits land directly in the list
+            // this component displays.
+            var dialogParams = new DialogParameters { { "Item", Item } };
+            var options = new DialogOptions { CloseOnEscapeKey = true, };
+            var dialog = await DialogService.ShowAsync<LookupEditDialog>("Edit Lookup Item", dialogParams, options);
+            var result = await dialog.Result;
+
+            // A cancelled dialog skips the save.
+            if (!result.Canceled)
+            {
+                // `item` was updated already because of reference, only save lookups
+                SaveLookups();
+            }
+        }
+
+        /// <summary>
+        /// Removes the first entry in the selected list whose Display text equals this item's, not
+        /// necessarily this exact instance. With duplicate display texts, an earlier entry may be
+        /// the one removed. If no entry matches, nothing is removed or saved.
+        /// </summary>
+        private void Delete()
+        {
+            var selectedItem = SelectedLookup.Items.FirstOrDefault(item => item.Display == Item.Display);
+            if (selectedItem != null)
+            {
+                SelectedLookup.Items.Remove(selectedItem);
+                SaveLookups();
+            }
+        }
+
+        /// <summary>
+        /// The sequence numbers are fixed literals so the renderer can diff the tree across
+        /// renders. They must stay constant per call site and must not be computed at runtime.
+        /// </summary>
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.OpenComponent<MudListItem>(0);
+            builder.AddAttribute(1, "Style", ColorStyling);
+            builder.AddAttribute(2, "Dense", (object)true);
+            builder.AddAttribute(3, "Icon", ItemIcon);
+            builder.AddAttribute(4, "ChildContent", (RenderFragment)(itemBuilder =>
+            {
+                itemBuilder.OpenComponent<MudStack>(5);
+                itemBuilder.AddAttribute(6, "Justify", (object)Justify.SpaceBetween);
+                itemBuilder.AddAttribute(7, "Row", true);
+                itemBuilder.AddAttribute(8, "ChildContent", (RenderFragment)(rowBuilder =>
+                {
+                    rowBuilder.OpenComponent<MudStack>(9);
+                    rowBuilder.AddAttribute(10, "Row", false);
+                    rowBuilder.AddAttribute(11, "ChildContent", (RenderFragment)(textBuilder =>
+                    {
+                        AddHighlightedText(textBuilder, Typo.h5, Item.Display);
+                        // Value sits inside the highlighted text, so a search term found in the
+                        // value is marked as well.
+                        AddHighlightedText(textBuilder, Typo.subtitle1, $"Value: [{Item.Value}]");
+                    }));
+                    rowBuilder.CloseComponent();
+
+                    rowBuilder.OpenComponent<MudStack>(12);
+                    rowBuilder.AddAttribute(13, "Row", true);
+                    rowBuilder.AddAttribute(14, "Spacing", (object)1);
+                    rowBuilder.AddAttribute(15, "ChildContent", (RenderFragment)(buttonBuilder =>
+                    {
+                        buttonBuilder.OpenComponent<MudIconButton>(16);
+                        buttonBuilder.AddAttribute(17, "Class", "my-4");
+                        buttonBuilder.AddAttribute(18, "Title", "Edit");
+                        buttonBuilder.AddAttribute(19, "Icon", EditIcon);
+                        buttonBuilder.AddAttribute(20, "Color", (object)Color.Warning);
+                        buttonBuilder.AddAttribute(21, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, EditItem));
+                        buttonBuilder.CloseComponent();
+
+                        buttonBuilder.OpenComponent<MudIconButton>(22);
+                        buttonBuilder.AddAttribute(23, "Class", "my-4");
+                        buttonBuilder.AddAttribute(24, "Title", "Delete");
+                        buttonBuilder.AddAttribute(25, "Icon", DeleteIcon);
+                        buttonBuilder.AddAttribute(26, "Color", (object)Color.Error);
+                        buttonBuilder.AddAttribute(27, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Delete));
+                        buttonBuilder.CloseComponent();
+                    }));
+                    rowBuilder.CloseComponent();
+                }));
+                itemBuilder.CloseComponent();
+            }));
+            builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// Each call opens its own MudText, so the same sequence numbers can be reused for the name
+        /// line and the value line.
+        /// </summary>
+        private void AddHighlightedText(RenderTreeBuilder builder, Typo typo, string text)
+        {
+            builder.OpenComponent<MudText>(0);
+            builder.AddAttribute(1, "Typo", (object)typo);
+            builder.AddAttribute(2, "ChildContent", (RenderFragment)(highlightBuilder =>
+            {
+                highlightBuilder.OpenComponent<MudHighlighter>(3);
+                highlightBuilder.AddAttribute(4, "Class", "mud-primary-text");
+                // MudHighlighter gets the current search term on every render, so highlighting
+                // follows SearchTerm without any extra state.
+                highlightBuilder.AddAttribute(5, "HighlightedText", SearchTerm);
+                highlightBuilder.AddAttribute(6, "Text", text);
+                highlightBuilder.CloseComponent();
+            }));
+            builder.CloseComponent();
+        }
+    }
+}

@@ -1,0 +1,261 @@
+using DataDash.Components;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using MudBlazor;
+using System.Data;
+using FuzzySharp;
+using Microsoft.JSInterop;
+using System.Web;
+
+namespace DataDash.Pages.Recipes.Components
+{
+    /// <summary>
+    /// Searchable list of recipes built from the first table of RecipeData. Column 0 is the recipe
+    /// name and column 1 is the secondary text. Each row offers open, copy and delete.
+    /// </summary>
+    public class RecipeList : ComponentBase
+    {
+        private const string SearchIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>";
+        private const string RecipeIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M5 19h14V5H5v14zm6-12h6v2h-6V7zm0 4h6v2h-6v-2zm0 4h6v2h-6v-2zM7 7h2v2H7V7zm0 4h2v2H7v-2zm0 4h2v2H7v-2z\" opacity=\".3\"/><path d=\"M11 7h6v2h-6zm0 4h6v2h-6zm0 4h6v2h-6zM7 7h2v2H7zm0 4h2v2H7zm0 4h2v2H7zM20.1 3H3.9c-.5 0-.9.4-.9.9v16.2c0 .4.4.9.9.9h16.2c.4 0 .9-.5.9-.9V3.9c0-.5-.5-.9-.9-.9zM19 19H5V5h14v14z\"/>";
+        private const string CopyIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M8 7h11v14H8z\" opacity=\".3\"/><path d=\"M16 1H4c-1.1 0-2 .9-2 2v14h2V3h12V1zm3 4H8c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h11c1.1 0 2-.9 2-2V7c0-1.1-.9-2-2-2zm0 16H8V7h11v14z\"/>";
+        private const string DeleteIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M8 9h8v10H8z\" opacity=\".3\"/><path d=\"M15.5 4l-1-1h-5l-1 1H5v2h14V4zM6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM8 9h8v10H8V9z\"/>";
+        private const string TextStyle = "white-space: nowrap;overflow: hidden;text-overflow: ellipsis;max-width:200px;";
+        private const string SubTextStyle = "white-space: nowrap;overflow: hidden;text-overflow: ellipsis;color: dimgray;max-width:200px;";
+
+        private string _model;
+        private DataSet _recipeData;
+
+        [Parameter]
+        public string Model
+        {   
+            get => _model;
+            set
+            {
+                _model = value;
+                InvokeAsync(StateHasChanged);
+            }
+        }
+
+        [Parameter] public string Id { get; set; }
+
+        [Parameter]
+        public DataSet RecipeData
+        {
+            get => _recipeData;
+            set
+            {
+                _recipeData = value;
+                if (_recipeData != null)
+                {
+                    // Until a search runs, rows are sorted by name in column 0. A new data set
+                    // replaces any earlier search ordering.
+                    OrderedData = _recipeData.Tables[0].Rows.Cast<DataRow>().Select(row => row.ItemArray).OrderBy(items => items[0]);
+                }
+            }
+        }
+
+        [Inject] private IJSRuntime JS { get; set; }
+        private IOrderedEnumerable<object[]> OrderedData { get; set; }
+
+        public string SearchTerm { get; set; }
+        [Parameter] public Action<string> CopyRecipe { get; set; }
+        [Parameter] public Action<string> DeleteRecipe { get; set; }
+        [Inject] private IDialogService DialogService { get; set; }
+        [Inject] private NavigationManager NavigationManager { get; set; }
+
+        /// <summary>
+        /// Runs after the 200 ms debounce. It reads SearchTerm rather than the argument, so the
+        /// order depends on ValueChanged having already stored the text.
+        /// </summary>
+        private void OnSearch(string arg)
+        {
+            if (RecipeData != null)
+            {
+                // Rows with fewer than two columns are dropped here but kept in the unsearched
+                // order. A row's score is its best partial-ratio match (0 to 100) on either the
+                // name or the secondary text. Only the row text is lower-cased, so an upper-case
+                // search term scores lower.
+                OrderedData = RecipeData
+                    .Tables[0]
+                    .Rows
+                    .Cast<DataRow>()
+                    .Select(row => row.ItemArray)
+                    .Where(items => items.Length > 1)
+                    .OrderByDescending(items => Math.Max(Fuzz.PartialRatio(SearchTerm, items[0].ToString().ToLower()), Fuzz.PartialRatio(SearchTerm, items[1].ToString().ToLower())));
+
+                // Jumps the list back to the top so the best matches are visible. The call is not
+                // awaited.
+                JS.InvokeVoidAsync("scrollToTop", "recipeItems").ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>
+        /// Returns true unless the user cancels the dialog. The prompt names the currently open
+        /// recipe, not the one being opened.
+        /// </summary>
+        private async Task<bool> ConfirmLeaveRecipe(string recipeName)
+        {
+            DialogParameters params_ = new DialogParameters();
+            params_.Add("ContentText", $"{recipeName} has unsaved changes, are you sure you want to abandon them?");
+            params_.Add("ButtonText", "Abandon");
+            params_.Add("Color", Color.Primary);
+
+            var dialog = await DialogService.ShowAsync<SimpleDialog>("Abandon Changes?", params_);
+            var result = await dialog.Result;
+
+            return !result.Canceled;
+        }
+
+        private async Task Navigate(string recipe)
+        {
+            // The dialog appears only when some field has raised the shared modified flag.
+            if(!RecipeSaveButton.RecipeModifiedFlag || await ConfirmLeaveRecipe(Model))
+            {
+                // The recipe name is URL-encoded because names can contain characters that are not
+                // valid in a path segment.
+                NavigationManager.NavigateTo($"/Recipes/{Id}/Recipe/{HttpUtility.UrlEncode(recipe)}", false, false);
+                
+                // This updates AFTER the naviagtion is fired so its okay to set this to false after.
+                RecipeSaveButton.RecipeModifiedFlag = false;
+            }
+        }
+
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.OpenComponent<MudPaper>(0);
+            builder.AddAttribute(1, "ChildContent", (RenderFragment)(paper =>
+            {
+                paper.OpenComponent<MudTextField<string>>(2);
+                // Searching is driven by the debounce event, not by every keystroke, so fuzzy
+                // scoring runs once per pause in typing.
+                paper.AddAttribute(3, "OnDebounceIntervalElapsed", EventCallback.Factory.Create<string>(this, OnSearch));
+                paper.AddAttribute(4, "DebounceInterval", 200d);
+                paper.AddAttribute(5, "Placeholder", "Search");
+                paper.AddAttribute(6, "Adornment", Adornment.Start);
+                paper.AddAttribute(7, "AdornmentIcon", SearchIcon);
+                paper.AddAttribute(8, "IconSize", Size.Medium);
+                paper.AddAttribute(9, "Class", "px-4 mb-2");
+                paper.AddAttribute(10, "Value", SearchTerm);
+                paper.AddAttribute(11, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SearchTerm = value));
+                paper.CloseComponent();
+
+                if (RecipeData != null)
+                {
+                    paper.OpenComponent<MudPaper>(12);
+                    paper.AddAttribute(13, "Width", "100%");
+                    paper.AddAttribute(14, "ChildContent", (RenderFragment)(listPaper =>
+                    {
+                        listPaper.OpenComponent<MudList>(15);
+                        listPaper.AddAttribute(16, "id", "recipeItems");
+                        listPaper.AddAttribute(17, "Clickable", true);
+                        // Passing Model as the selected value highlights the open recipe. This
+                        // works because each item's Value is its name.
+                        listPaper.AddAttribute(18, "SelectedValue", (object)Model);
+                        listPaper.AddAttribute(19, "Style", "height: 85vh; overflow-y: scroll");
+                        listPaper.AddAttribute(20, "ChildContent", (RenderFragment)(list =>
+                        {
+                            // OrderedData is enumerated again on every render, so the sort or
+                            // fuzzy scoring runs again each time.
+                            foreach (object[] items in OrderedData)
+                            {
+                                RenderRecipeItem(list, items);
+                            }
+                        }));
+                        listPaper.CloseComponent();
+                    }));
+                    paper.CloseComponent();
+                }
+            }));
+            builder.CloseComponent();
+        }
+
+        private void RenderRecipeItem(RenderTreeBuilder list, object[] items)
+        {
+            string recipeName = items[0].ToString();
+
+            list.OpenComponent<MudListItem>(21);
+            list.AddAttribute(22, "IconColor", Color.Primary);
+            list.AddAttribute(23, "Avatar", RecipeIcon);
+            list.AddAttribute(24, "Dense", (bool?)true);
+            list.AddAttribute(25, "Value", (object)recipeName);
+            // recipeName is captured per item, so each click opens its own recipe rather than the
+            // last one rendered.
+            list.AddAttribute(26, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Navigate(recipeName)));
+            list.AddAttribute(27, "ChildContent", (RenderFragment)(item =>
+            {
+                item.OpenComponent<MudElement>(28);
+                item.AddAttribute(29, "Class", "d-flex");
+                item.AddAttribute(30, "ChildContent", (RenderFragment)(row =>
+                {
+                    row.OpenComponent<MudStack>(31);
+                    row.AddAttribute(32, "Class", "flex-grow-1");
+                    row.AddAttribute(33, "ChildContent", (RenderFragment)(texts =>
+                    {
+                        texts.OpenComponent<MudText>(34);
+                        texts.AddAttribute(35, "Style", TextStyle);
+                        texts.AddAttribute(36, "Typo", Typo.h6);
+                        texts.AddAttribute(37, "ChildContent", (RenderFragment)(title =>
+                        {
+                            title.OpenComponent<MudHighlighter>(38);
+                            title.AddAttribute(39, "Class", "mud-secondary-text");
+                            title.AddAttribute(40, "HighlightedText", SearchTerm);
+                            title.AddAttribute(41, "Text", recipeName);
+                            title.CloseComponent();
+                        }));
+                        texts.CloseComponent();
+
+                        texts.OpenComponent<MudListSubheader>(43);
+                        texts.AddAttribute(44, "Class", "pa-1");
+                        texts.AddAttribute(45, "ChildContent", (RenderFragment)(subheader =>
+                        {
+                            subheader.OpenComponent<MudText>(46);
+                            subheader.AddAttribute(47, "Style", SubTextStyle);
+                            subheader.AddAttribute(48, "Typo", Typo.subtitle2);
+                            subheader.AddAttribute(49, "ChildContent", (RenderFragment)(subtitle =>
+                            {
+                                subtitle.OpenComponent<MudHighlighter>(50);
+                                subtitle.AddAttribute(51, "Class", "mud-secondary-text");
+                                subtitle.AddAttribute(52, "HighlightedText", SearchTerm);
+                                // The secondary text is cut to its first 20 characters for
+                                // display, while search still matches the full text.
+                                subtitle.AddAttribute(53, "Text", string.Concat(items[1].ToString().Take(20)));
+                                subtitle.CloseComponent();
+                            }));
+                            subheader.CloseComponent();
+                        }));
+                        texts.CloseComponent();
+                    }));
+                    row.CloseComponent();
+
+                    row.OpenComponent<MudStack>(55);
+                    row.AddAttribute(56, "Row", true);
+                    row.AddAttribute(57, "Spacing", 1);
+                    row.AddAttribute(58, "ChildContent", (RenderFragment)(buttons =>
+                    {
+                        buttons.OpenComponent<MudIconButton>(59);
+                        buttons.AddAttribute(60, "Class", "my-4");
+                        buttons.AddAttribute(61, "Color", Color.Info);
+                        buttons.AddAttribute(62, "Title", "Copy");
+                        buttons.AddAttribute(63, "Icon", CopyIcon);
+                        // Copy and delete are passed to the parent by name. A null callback would
+                        // throw on click.
+                        buttons.AddAttribute(64, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyRecipe.Invoke(recipeName)));
+                        buttons.CloseComponent();
+
+                        buttons.OpenComponent<MudIconButton>(66);
+                        buttons.AddAttribute(67, "Class", "my-4");
+                        buttons.AddAttribute(68, "Color", Color.Error);
+                        buttons.AddAttribute(69, "Title", "Delete");
+                        buttons.AddAttribute(70, "Icon", DeleteIcon);
+                        buttons.AddAttribute(71, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteRecipe.Invoke(recipeName)));
+                        buttons.CloseComponent();
+                    }));
+                    row.CloseComponent();
+                }));
+                item.CloseComponent();
+            }));
+            list.CloseComponent();
+        }
+    }
+}

@@ -1,0 +1,129 @@
+using System;
+using System.Threading.Tasks;
+using DataDash.IO.Helpers;
+using DataDash.IO.Model;
+using DataDash.IO.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.JSInterop;
+
+namespace DataDash.Pages.Stations.Components;
+
+public partial class StationLiveImage : ComponentBase, IDisposable
+{
+    private const string RunningStatus = "System Connection Status:1";
+
+    private const string UnavailableIcon = "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><g><path d=\"M19,5v11.17l2,2V5c0-1.1-0.9-2-2-2H5.83l2,2H19z\"/><path d=\"M2.81,2.81L1.39,4.22L3,5.83V19c0,1.1,0.9,2,2,2h13.17l1.61,1.61l1.41-1.41L2.81,2.81z M5,19V7.83l7.07,7.07L11.25,16 L9,13l-3,4h8.17l2,2H5z\"/></g></g>";
+
+    private bool _hasImageShown = false;
+
+    private IDisposable _observer;
+    private IDisposable _onlineObserver;
+
+    private StationData _stationData;
+
+    private bool _online;
+
+    [Inject] private IJSRuntime         JS              { get; set; }
+    [Inject] private SettingsService    SettingsService { get; set; }
+    
+    [Parameter]
+    public StationData StationData
+    {
+        get => _stationData;
+        set
+        {
+            _stationData = value;
+            
+            // Fire-and-forget: pushes the configured screenshot quality to the station.
+            Task.Run(() => StationTagHelper.SetEnvironmentValueAsync(_stationData, "BitmapQuality", SettingsService.Settings.ScreenshotQuality));
+
+            Task.Run(() =>
+            {
+                // Shows the last cached frame right away, before any live frame arrives.
+                var lastCachedBytes = StationImageHelper.LastCachedImage(value);
+
+                if (lastCachedBytes.Length > 0)
+                {
+                    SetImageAsync(value.Id.ToString(), lastCachedBytes);
+                }
+
+                // The ??= keeps a single image subscription even if the parameter is set again.
+                // Frames are tagged with the current _stationData id.
+                _observer ??= StationImageHelper.Subscribe(
+                    value,
+                    async (bytes) =>
+                    {
+                        if (bytes is { Length: > 0 })
+                        {
+                            await SetImageAsync(_stationData.Id.ToString(), bytes);
+                        }
+                    });
+            });
+            
+            // A station is online only when its status text contains RunningStatus. A null status
+            // counts as offline.
+            Task.Run(() => _onlineObserver ??= StationStatusHelper.Subscribe(
+                value,
+                (val) => Online = val?.Contains(RunningStatus) ?? false));
+        }
+    }
+
+    private bool Online
+    {
+        get => _online;
+        set
+        {
+            // Repeated values are ignored to avoid needless re-renders.
+            if (_online == value)
+            {
+                return;
+            }
+
+            // When going from online to offline, the cache and the shown image are cleared so a
+            // stale frame is not left on screen.
+            if (_online && !value)
+            {
+                StationImageHelper.Clear(StationData);
+                
+                JS.InvokeVoidAsync(
+                    "setImage",
+                    StationData.Id.ToString(),
+                    Array.Empty<byte>());
+            }
+
+            _online = value;
+            // Setter runs from observer callbacks, so rendering is marshalled through InvokeAsync.
+            InvokeAsync(StateHasChanged);
+        }
+    }
+
+    public void Dispose()
+    {
+        _observer?.Dispose();
+        _onlineObserver?.Dispose();
+    }
+    
+    private async Task SetImageAsync(string divName, byte[] buffer)
+    {
+        try
+        {
+            if (!_hasImageShown)
+            {
+                // The first frame switches the markup to the MudImage with this id. The render is
+                // awaited so the element exists before setImage runs.
+                _hasImageShown = true;
+                
+                await InvokeAsync(StateHasChanged);
+            }
+            
+            await JS!.InvokeVoidAsync(
+                "setImage",
+                divName,
+                buffer);
+        }
+        catch (Exception ex)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System.IO;
+using System.Text;
+
+namespace DataDash.IO.Extensions;
+
+internal static class StreamReaderExtensions
+{
+    public static string ReadUntil(this StreamReader sr, string delim)
+    {
+        var sb = new StringBuilder();
+        var isMatch = false;
+
+        while (!isMatch && !sr.EndOfStream)
+        {
+            for (var i = 0; i < delim.Length; i++)
+            {
+                char c = (char)sr.Read();
+                sb.Append(c);
+
+                if (c != delim[i])
+                    break;
+
+                if (i == delim.Length - 1)
+                {
+                    // this cuts off the end delimiter chars
+                    sb.Remove(sb.Length - delim.Length, delim.Length);
+                    isMatch= true;
+                }
+            }
+        }
+
+        return sb.ToString();
+    }
+}
