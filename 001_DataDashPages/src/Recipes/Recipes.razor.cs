@@ -7,14 +7,11 @@ using DataDash.IO.Services;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using System.Data;
-using DataDash.IO.Model.Engine.Data.Criteria.Group;
+using Recipe = DataDash.IO.Model.Engine.Recipe;
 using DataDash.Pages.Recipes.Components;
 using System.Web;
 using System.Xml.Linq;
-using DataDash.Pages.Recipes.Components.MultiEdit;
 using Microsoft.AspNetCore.Components.Web;
-using DataDash.IO.Model.Engine.Data.Criteria.Logic;
-using DataDash.Components.Helpers;
 
 namespace DataDash.Pages.Recipes;
 

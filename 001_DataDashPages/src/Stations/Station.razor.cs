@@ -45,7 +45,7 @@ public class Station : ComponentBase
             content.AddAttribute(6, "StationData", StationData);
             content.CloseComponent();
 
-            content.OpenComponent<StationToolbar>(8);
+            content.OpenComponent<StationCardActions>(8);
             content.AddAttribute(9, "StationData", StationData);
             content.CloseComponent();
         }));

@@ -63,8 +63,8 @@ public class Stations : ComponentBase
         }
         else
         {
-            builder.OpenElement(1, "EmptyStationList");
-            builder.CloseElement();
+            builder.OpenComponent<EmptyStationList>(1);
+            builder.CloseComponent();
         }
 
         builder.OpenComponent<MudFab>(2);

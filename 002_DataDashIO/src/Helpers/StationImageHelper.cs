@@ -1,7 +1,7 @@
 using System.Collections.Concurrent;
 using System.Net.Sockets;
 using DataDash.IO.Services;
-using K4os.Compression.LZ4.Legacy;
+using LZ4;
 using Microsoft.Extensions.DependencyInjection;
 using System.Reactive.Linq;
 using System;

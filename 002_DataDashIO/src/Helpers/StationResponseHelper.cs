@@ -3,7 +3,7 @@ using System;
 using System.Text.RegularExpressions;
 using System.Net.Http;
 using System.IO;
-using K4os.Compression.LZ4.Legacy;
+using LZ4;
 using DataDash.IO.Model.Engine.Data;
 
 namespace DataDash.IO.Helpers;

@@ -29,7 +29,7 @@ namespace DataDash.IO.Model
             LineName = lineName;
             Kind = kind;
             DateAdded = DateTime.Now;
-            Id = new();
+            Id = Guid.NewGuid();
         }
         
         /// <summary>
@@ -72,7 +72,7 @@ namespace DataDash.IO.Model
         public static StationData From(StationData stationData)
         {
             return new(
-                new(),
+                Guid.NewGuid(),
                 stationData.Name,
                 stationData.Address,
                 stationData.Port,

@@ -69,7 +69,7 @@ public partial class DataViewer
             _selectedTable = value;
             // The grid reference is null before the first render, so the first load comes from the
             // grid's own ServerData call.
-            if (_selectedTable != null) _gridReference?.ReloadServerData().AndForget();
+            if (_selectedTable != null) _gridReference?.ReloadServerData().CatchAndLog();
         }
     }
 

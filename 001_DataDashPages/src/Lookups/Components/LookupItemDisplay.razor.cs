@@ -90,7 +90,7 @@ namespace DataDash.Pages.Lookups.Components
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenComponent<MudListItem>(0);
+            builder.OpenComponent<MudListItem<string>>(0);
             builder.AddAttribute(1, "Style", ColorStyling);
             builder.AddAttribute(2, "Dense", (object)true);
             builder.AddAttribute(3, "Icon", ItemIcon);

@@ -50,7 +50,7 @@ namespace DataDash.Pages.Lookups.Components
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenComponent<MudList>(0);
+            builder.OpenComponent<MudList<string>>(0);
             builder.AddAttribute(1, "id", "lookupItems");
             builder.AddAttribute(2, "Style", "height: 95vh; overflow-y: scroll");
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(listBuilder =>

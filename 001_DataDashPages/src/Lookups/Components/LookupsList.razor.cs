@@ -68,7 +68,7 @@ namespace DataDash.Pages.Lookups.Components
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenComponent<MudList>(0);
+            builder.OpenComponent<MudList<string>>(0);
             builder.AddAttribute(1, "Clickable", true);
             builder.AddAttribute(2, "Style", "height: 85vh; overflow-y: scroll");
             // The selected entry is matched by its Description value. Two lists with the same
@@ -84,9 +84,9 @@ namespace DataDash.Pages.Lookups.Components
 
                 foreach (var list in LookupLists)
                 {
-                    listBuilder.OpenComponent<MudListItem>(5);
+                    listBuilder.OpenComponent<MudListItem<string>>(5);
                     listBuilder.AddAttribute(6, "IconColor", (object)Color.Primary);
-                    listBuilder.AddAttribute(7, "Avatar", ListIcon);
+                    listBuilder.AddAttribute(7, "Icon", ListIcon);
                     listBuilder.AddAttribute(8, "Dense", (object)true);
                     listBuilder.AddAttribute(9, "Value", (object)list.Description);
                     // The description is URL-encoded because it becomes a path segment. For

@@ -146,7 +146,7 @@ namespace DataDash.Pages.Recipes.Components
                     paper.AddAttribute(13, "Width", "100%");
                     paper.AddAttribute(14, "ChildContent", (RenderFragment)(listPaper =>
                     {
-                        listPaper.OpenComponent<MudList>(15);
+                        listPaper.OpenComponent<MudList<string>>(15);
                         listPaper.AddAttribute(16, "id", "recipeItems");
                         listPaper.AddAttribute(17, "Clickable", true);
                         // Passing Model as the selected value highlights the open recipe. This
@@ -174,9 +174,9 @@ namespace DataDash.Pages.Recipes.Components
         {
             string recipeName = items[0].ToString();
 
-            list.OpenComponent<MudListItem>(21);
+            list.OpenComponent<MudListItem<string>>(21);
             list.AddAttribute(22, "IconColor", Color.Primary);
-            list.AddAttribute(23, "Avatar", RecipeIcon);
+            list.AddAttribute(23, "Icon", RecipeIcon);
             list.AddAttribute(24, "Dense", (bool?)true);
             list.AddAttribute(25, "Value", (object)recipeName);
             // recipeName is captured per item, so each click opens its own recipe rather than the

@@ -163,8 +163,8 @@ public class LookupEditDialog : ComponentBase
         builder.AddAttribute(6, "Class", "pt-4");
         builder.AddAttribute(7, "Color", Color.Info);
         builder.AddAttribute(8, "UnCheckedColor", Color.Warning);
-        builder.AddAttribute(9, "Checked", EnglishMode);
-        builder.AddAttribute(10, "CheckedChanged", EventCallback.Factory.Create<bool>(this, LanguageChecked));
+        builder.AddAttribute(9, "Value", EnglishMode);
+        builder.AddAttribute(10, "ValueChanged", EventCallback.Factory.Create<bool>(this, LanguageChecked));
         builder.AddAttribute(11, "Label", EnglishMode ? "English" : "Spanish");
         builder.CloseComponent();
     }
@@ -179,9 +179,9 @@ public class LookupEditDialog : ComponentBase
 
         builder.OpenComponent<MudColorPicker>(3);
         builder.AddAttribute(4, "Label", label);
-        builder.AddAttribute(5, "DisableToolbar", true);
-        builder.AddAttribute(6, "DisableModeSwitch", true);
-        builder.AddAttribute(7, "DisableAlpha", true);
+        builder.AddAttribute(5, "ShowToolbar", false);
+        builder.AddAttribute(6, "ShowModeSwitch", false);
+        builder.AddAttribute(7, "ShowAlpha", false);
         // Alpha is disabled in the picker, so only the colour channels are edited.
         builder.AddAttribute(8, "Value", (MudColor)color);
         builder.AddAttribute(9, "ValueChanged", EventCallback.Factory.Create<MudColor>(this, changed));

@@ -113,7 +113,7 @@ public class SourcesDialog : ComponentBase
             }));
             content.CloseComponent();
             content.AddMarkupContent(16, "\r\n        ");
-            content.OpenComponent<MudList>(17);
+            content.OpenComponent<MudList<string>>(17);
             content.AddAttribute(18, "ChildContent", (RenderFragment)(list =>
             {
                 if (Sources == null)
@@ -133,7 +133,7 @@ public class SourcesDialog : ComponentBase
                     list.AddAttribute(21, "Justify", (Justify?)Justify.SpaceBetween);
                     list.AddAttribute(22, "ChildContent", (RenderFragment)(row =>
                     {
-                        row.OpenComponent<MudListItem>(23);
+                        row.OpenComponent<MudListItem<string>>(23);
                         row.AddAttribute(24, "ChildContent", (RenderFragment)(item =>
                         {
                             item.OpenComponent<MudTextField<string>>(25);
