@@ -359,7 +359,7 @@ namespace AlveZa.Components.Tags
                     {
                         // Example: "N7:10" with size 20 records the range starting at 10 with
                         // length 20 under file N7.
-                        string[] fAddrSplit = sFileAddr.Split(new char[] { ':', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] fAddrSplit = sFileAddr.Split(new char[] { ':', '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
                         int startingIndex;
                         int size;
                         if (sFileAddr.Contains("/"))
@@ -393,7 +393,7 @@ namespace AlveZa.Components.Tags
                     }
                     else
                     {
-                        string[] fAddrSplit = sFileAddr.Split(new char[] { ':', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] fAddrSplit = sFileAddr.Split(new char[] { ':', '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
                         if (sFileAddr.Contains("/"))
                         {
                             //In the case of a bitpos..
@@ -422,10 +422,9 @@ namespace AlveZa.Components.Tags
 
                                     //Store the forced tag and the group name away into a forcetagmap for later BitPos use..
                                     forcegroupandname = "TAGGROUP::" + grp + "::TAG::" + forceWordTag.Name;
-                                    // Only the first group that matches gets this entry. For a
-                                    // second group, Add throws on the duplicate key and stops the
-                                    // whole conversion.
-                                    forcetagmap.Add(forcewordfulladdress, forcegroupandname);
+                                    // With several groups, the entry names the last one, as the
+                                    // bit tag below does.
+                                    forcetagmap[forcewordfulladdress] = forcegroupandname;
                                 }
 
                             }
