@@ -12,6 +12,12 @@ public class SettingsService : RefreshServiceBase
         using var engineDbContext = new LiteDatabase("filename=datadash.db;connection=shared");
         var engineDbContextSettings = engineDbContext.GetCollection<Settings>("settings");
         Settings = engineDbContextSettings.FindAll().FirstOrDefault();
+        // LiteDB assigns the stored members again after the [BsonCtor] constructor, so the loaded
+        // values go through that constructor once more for its minimums to hold.
+        if (Settings is { } stored)
+        {
+            Settings = new Settings(stored.Id, stored.IsDarkMode, stored.Width, stored.Height, stored.ScreenshotQuality, stored.FramesPerSecond, stored.TimeoutSeconds);
+        }
 
         // On first start the settings collection is empty, so defaults are created and persisted
         // once.
