@@ -37,6 +37,9 @@ namespace DataDash.Pages.Lookups.Components
         [Inject]
         private IDialogService DialogService { get; set; }
 
+        [Inject]
+        private NavigationManager NavigationManager { get; set; }
+
         /// <summary>
         /// Removes the given instance from the shared list that the parent also holds. When
         /// LookupLists is null, nothing is removed and nothing is saved.
@@ -91,8 +94,10 @@ namespace DataDash.Pages.Lookups.Components
                     listBuilder.AddAttribute(9, "Value", (object)list.Description);
                     // The description is URL-encoded because it becomes a path segment. For
                     // example, "A/B list" becomes "A%2fB+list", so a slash in the name does not
-                    // split the route.
-                    listBuilder.AddAttribute(10, "Href", "/Lookups/" + Id + "/List/" + HttpUtility.UrlEncode(list.Description));
+                    // split the route. The item navigates on click rather than through an Href,
+                    // since MudBlazor 7 renders an Href item as a link, which the edit and delete
+                    // buttons inside it would follow too.
+                    listBuilder.AddAttribute(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigationManager.NavigateTo("/Lookups/" + Id + "/List/" + HttpUtility.UrlEncode(list.Description))));
                     listBuilder.AddAttribute(11, "ChildContent", (RenderFragment)(itemBuilder => BuildListEntry(itemBuilder, list)));
                     listBuilder.CloseComponent();
                 }
