@@ -60,7 +60,7 @@ public class StationServer
                 return; // Stop closed the listener.
             }
 
-            _ = Task.Run(() => Serve(client));
+            _ = ServeAsync(client);
         }
     }
 
@@ -68,7 +68,7 @@ public class StationServer
     /// Both kinds of request end with a blank line: HttpClient's GETs, answered as HTTP, and the bare
     /// request lines sent over a TcpClient, answered with the body alone.
     /// </summary>
-    private void Serve(TcpClient client)
+    private async Task ServeAsync(TcpClient client)
     {
         using (client)
         {
@@ -78,7 +78,7 @@ public class StationServer
             string request;
             do
             {
-                var read = stream.Read(buffer);
+                var read = await stream.ReadAsync(buffer);
                 if (read == 0) return;
                 received.Write(buffer, 0, read);
                 request = Encoding.UTF8.GetString(received.GetBuffer(), 0, (int)received.Length);
@@ -109,13 +109,13 @@ public class StationServer
 
             if (isHttp)
             {
-                stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: {body.Length}\r\nConnection: close{Blank}"));
-                stream.Write(body);
+                await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: {body.Length}\r\nConnection: close{Blank}"));
+                await stream.WriteAsync(body);
             }
             else
             {
-                stream.Write(body);
-                if (target[0].ToUpperInvariant() != "/READSCREEN") stream.Write(Encoding.ASCII.GetBytes(Blank));
+                await stream.WriteAsync(body);
+                if (target[0].ToUpperInvariant() != "/READSCREEN") await stream.WriteAsync(Encoding.ASCII.GetBytes(Blank));
             }
         }
     }

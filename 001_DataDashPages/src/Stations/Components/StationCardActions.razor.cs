@@ -10,7 +10,7 @@ namespace DataDash.Pages.Stations.Components;
     /// <summary>
     /// Card actions for a station.
     /// </summary>
-    public partial class StationCardActions
+    public partial class StationCardActions : IDisposable
     {
         private IDisposable _observer = null;
     

@@ -37,7 +37,7 @@ public partial class StationLiveImage : ComponentBase, IDisposable
             // Fire-and-forget: pushes the configured screenshot quality to the station.
             Task.Run(() => StationTagHelper.SetEnvironmentValueAsync(_stationData, "BitmapQuality", SettingsService.Settings.ScreenshotQuality));
 
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 // Shows the last cached frame right away, before any live frame arrives.
                 var lastCachedBytes = StationImageHelper.LastCachedImage(value);
@@ -49,7 +49,7 @@ public partial class StationLiveImage : ComponentBase, IDisposable
 
                 // The ??= keeps a single image subscription even if the parameter is set again.
                 // Frames are tagged with the current _stationData id.
-                _observer ??= StationImageHelper.Subscribe(
+                _observer ??= await StationImageHelper.Subscribe(
                     value,
                     async (bytes) =>
                     {

@@ -13,7 +13,7 @@ namespace DataDash.Pages.Tags.Components;
 /// Renders a table of live tag values for one station. Rows are kept in a HashSet so that repeated
 /// updates for the same tag change the existing row rather than adding a second one.
 /// </summary>
-public class TagViewer : ComponentBase
+public class TagViewer : ComponentBase, IDisposable
 {
     private IDisposable _observer;
     private StationEngineData _stationEngineData;

@@ -1,0 +1,106 @@
+using System.Data;
+using AngleSharp.Dom;
+using Bunit;
+using DataDash.IO.Helpers;
+using DataDash.Pages.History;
+using DataDash.Pages.Recipes;
+using DataDash.Pages.Tags;
+
+namespace DataDash.Tests;
+
+public class DataPageTests(StationFixture station) : PageTest(station)
+{
+    [Fact]
+    public void RecipesLoadSaveCopyDeleteAndAskBeforeLeavingChanges()
+    {
+        var stationData = AddStation();
+        Navigation.NavigateTo($"/Recipes/{stationData.Id}/Recipe/Housing%20A100");
+        var recipes = Context.Render<Recipes>(parameters => parameters
+            .Add(p => p.Id, stationData.Id.ToString())
+            .Add(p => p.Model, "Housing%20A100"));
+
+        recipes.WaitForAssertion(() =>
+        {
+            Assert.Equal(["Cover C300", "Housing A100", "Housing B200", "Manifold D400"], RecipeNames(recipes));
+            Assert.Equal(["Recipe Details", "Pressure Settings", "General"], recipes.FindAll("h3").Select(h => h.TextContent));
+            Assert.Equal("12.5", Field(recipes, "Target Pressure").GetAttribute("value"));
+        }, Wait);
+
+        Field(recipes, "Target Pressure").Change("14");
+        recipes.WaitForAssertion(() => Assert.False(SaveChanges(recipes).HasAttribute("disabled")), Wait);
+        SaveChanges(recipes).Click();
+        Eventually(() => Assert.Equal(14.0, Row(stationData, "Housing A100")!["Pressure"]));
+
+        ListItem(recipes, "Cover C300").QuerySelector("button[title='Copy']")!.Click();
+        recipes.WaitForAssertion(() => Assert.Contains("Copy Of Cover C300", RecipeNames(recipes)), Wait);
+        Assert.NotNull(Row(stationData, "Copy Of Cover C300"));
+        ListItem(recipes, "Copy Of Cover C300").QuerySelector("button[title='Delete']")!.Click();
+        recipes.WaitForAssertion(() => Assert.DoesNotContain("Copy Of Cover C300", RecipeNames(recipes)), Wait);
+        Assert.Null(Row(stationData, "Copy Of Cover C300"));
+
+        Field(recipes, "Description").Change("Not saved");
+        ListItem(recipes, "Housing B200").Click();
+        Dialogs.WaitForAssertion(() => Assert.Contains("Housing A100 has unsaved changes", Dialogs.Markup), Wait);
+        Dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Abandon").Click();
+        Eventually(() => Assert.EndsWith($"/Recipes/{stationData.Id}/Recipe/Housing+B200", Navigation.Uri));
+        Assert.Equal("Pump housing, short cycle", Row(stationData, "Housing A100")!["Description"]);
+    }
+
+    [Fact]
+    public void HistoryRedirectsToTheFirstTableAndPagesThroughItsRowsWithLookupText()
+    {
+        var stationData = AddStation();
+        Navigation.NavigateTo($"/History/{stationData.Id}");
+        Context.Render<History>(parameters => parameters.Add(p => p.Id, stationData.Id.ToString()));
+        var redirect = $"/History/{stationData.Id}/Table/Test+Results";
+        Eventually(() => Assert.EndsWith(redirect, Navigation.Uri));
+
+        var history = Context.Render<History>(parameters => parameters
+            .Add(p => p.Id, stationData.Id.ToString())
+            .Add(p => p.SelectedTableDisplay, "Test+Results"));
+
+        history.WaitForAssertion(() =>
+        {
+            Assert.Equal("Test Results", history.Find(".mud-selected-item").TextContent.Trim());
+            Assert.Equal(["SN10001", "Pass"], Cells(history, 0));
+            Assert.Equal(["SN10007", "Fail"], Cells(history, 6));
+        }, Wait);
+        history.FindAll(".mud-table-pagination-actions button")[2].Click();
+        history.WaitForAssertion(() => Assert.Equal(["SN10021", "Fail"], Cells(history, 0)), Wait);
+    }
+
+    [Fact]
+    public void TagsShowTheStationsTagsAndASearchReordersThem()
+    {
+        var stationData = AddStation();
+
+        var tags = Context.Render<Tags>(parameters => parameters.Add(p => p.Id, stationData.Id.ToString()));
+
+        tags.WaitForAssertion(() => Assert.Equal(5, tags.FindAll("tbody tr").Count), Wait);
+        Assert.Equal(["Status", "Station Message", "MessageCode"], tags.FindAll("tbody tr")[0].QuerySelectorAll("td").Take(3).Select(td => td.TextContent));
+        tags.Find("input").Input("torque");
+        tags.WaitForAssertion(() => Assert.Equal("Torque", tags.FindAll("tbody tr")[0].QuerySelectorAll("td")[2].TextContent), Wait);
+    }
+
+    private static IEnumerable<string> RecipeNames(IRenderedComponent<Recipes> recipes) =>
+        recipes.FindAll(".mud-list-item h6").Select(h => h.TextContent);
+
+    private static IElement ListItem(IRenderedComponent<Recipes> recipes, string name) =>
+        recipes.FindAll(".mud-list-item").Single(item => item.QuerySelector("h6")?.TextContent == name);
+
+    private static IElement Field(IRenderedComponent<Recipes> recipes, string label) =>
+        recipes.FindAll(".mud-input-control").Single(control => control.QuerySelector("label")?.TextContent.TrimEnd('*') == label).QuerySelector("input")!;
+
+    private static IElement SaveChanges(IRenderedComponent<Recipes> recipes) =>
+        recipes.FindAll("button").Single(button => button.TextContent.Trim() == "Save Changes");
+
+    /// <summary>
+    /// The serial number and the result of a row.
+    /// </summary>
+    private static string[] Cells(IRenderedComponent<History> history, int row) =>
+        history.FindAll("tbody tr")[row].QuerySelectorAll("td").Where((_, index) => index is 0 or 2).Select(td => td.TextContent).ToArray();
+
+    private static DataRow? Row(DataDash.IO.Model.StationData stationData, string recipe) =>
+        StationDataHelper.GetDataAsync(stationData, "Recipes").Result!.Tables[0].Rows.Cast<DataRow>()
+            .FirstOrDefault(row => (string)row["RecipeName"] == recipe);
+}
