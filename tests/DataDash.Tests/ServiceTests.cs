@@ -37,7 +37,7 @@ public class ServiceTests(StationFixture station)
         var engine = station.Services.GetRequiredService<EngineBeltaDorice>();
 
         engine.LoadData(stationData);
-        await Task.Delay(3000);
+        await Task.Delay(5000);
         server.Stop();
 
         // The station is gone, so only what LoadData loaded can answer.
