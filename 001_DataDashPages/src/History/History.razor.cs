@@ -71,9 +71,8 @@ public partial class History
                                          .Where(table => table.ShownInOutputView)
                                          .ToArray();
                 // Re-runs the parameter setter now that OutputTables exists, so a route with no
-                // table can redirect to the first one.
+                // table can redirect to the first one, and the route's table is selected.
                 SelectedTableDisplay = _selectedTableDisplay;
-                SelectedTable = OutputTables.FirstOrDefault(table => table.Display == SelectedTableDisplay);
             }
         }
     }
@@ -108,6 +107,10 @@ public partial class History
             // name.
             var decode = HttpUtility.UrlDecode(value);
             _selectedTableDisplay = decode;
+            // Engine data that is already loaded can arrive before this parameter, so the table is
+            // selected here too.
+            if (OutputTables != null)
+                SelectedTable = OutputTables.FirstOrDefault(table => table.Display == SelectedTableDisplay);
             if (OutputTables != null && SelectedTableDisplay == null)
             {
                 var first = OutputTables.FirstOrDefault();
