@@ -28,8 +28,8 @@ public class ServiceTests(StationFixture station)
     [Fact]
     public async Task EngineLoadDataLoadsAheadOfGet()
     {
-        var folder = Directory.CreateTempSubdirectory("station-copy").FullName;
-        foreach (var file in Directory.GetFiles(station.DataFolder)) File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        var folder = Path.Combine(Directory.CreateTempSubdirectory("station-copy").FullName, "data");
+        StationFixture.CopyFolder(station.DataFolder, folder);
         var server = new StationServer(0, folder);
         server.Start();
         var stationData = station.NewStation();

@@ -39,7 +39,7 @@ public sealed class StationFixture : IDisposable
 
     public void Dispose() => Server.Stop();
 
-    private static void CopyFolder(string from, string to)
+    internal static void CopyFolder(string from, string to)
     {
         foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
         {
