@@ -25,6 +25,10 @@ public class DataPageTests(StationFixture station) : PageTest(station)
             Assert.Equal(["Recipe Details", "Pressure Settings", "General"], recipes.FindAll("h3").Select(h => h.TextContent));
             Assert.Equal("12.5", Field(recipes, "Target Pressure").GetAttribute("value"));
         }, Wait);
+        // A search moves the open recipe to the top, and the highlight goes with it.
+        recipes.Find("input[placeholder='Search']").Input("pump");
+        recipes.WaitForAssertion(() => Assert.Equal(("Housing A100", "Housing A100"),
+            (RecipeNames(recipes).First(), recipes.Find(".mud-selected-item h6").TextContent)), Wait);
 
         Field(recipes, "Target Pressure").Change("14");
         recipes.WaitForAssertion(() => Assert.False(SaveChanges(recipes).HasAttribute("disabled")), Wait);

@@ -19,12 +19,23 @@ public class LookupsPageTests(StationFixture station) : PageTest(station)
         lookups.FindAll("button[title='Add']")[0].Click();
         EditAndSave("Alarm Codes");
         Eventually(() => Assert.Contains("Alarm Codes", Lists()));
+        // The new list goes to the top, and the highlight stays on the open list.
+        lookups.WaitForAssertion(() => Assert.Equal("Test Mode", lookups.Find(".mud-selected-item h6").TextContent), Wait);
+        // A list just added takes items like one read back from the station, and its Sources
+        // button, with no sources, opens nothing.
+        Open(lookups, stationData.Id, "Alarm+Codes");
+        lookups.FindAll("button").Single(button => button.TextContent.Contains("Sources")).Click();
+        lookups.Find(".mud-fab").Click();
+        Dialogs.WaitForAssertion(() => Assert.Equal("New Item 0", Dialogs.Find(".mud-dialog input").GetAttribute("value")), Wait);
+        EditAndSave("Overheat");
+        Eventually(() => Assert.Equal(["Overheat"], Items("Alarm Codes")));
         ListEntry(lookups, "Alarm Codes").QuerySelector("button[title='Edit']")!.Click();
         EditAndSave("Alarm List");
         Eventually(() => Assert.Equal(["Alarm List", "Station Message", "Test Mode", "Test Result"], Lists()));
         ListEntry(lookups, "Alarm List").QuerySelector("button[title='Delete']")!.Click();
         Eventually(() => Assert.Equal(["Station Message", "Test Mode", "Test Result"], Lists()));
 
+        Open(lookups, stationData.Id, "Test+Mode");
         lookups.Find(".mud-fab").Click();
         EditAndSave("Long Cycle");
         Eventually(() => Assert.Equal(["Long Cycle", "Standard", "Extended"], Items()));
@@ -67,9 +78,20 @@ public class LookupsPageTests(StationFixture station) : PageTest(station)
 
     private string[] Lists() => Saved().Elements("LOOKUPLIST").Select(list => list.Attribute("description")!.Value).ToArray();
 
-    private XElement TestMode() => Saved().Elements("LOOKUPLIST").Single(list => list.Attribute("description")!.Value == "Test Mode");
+    private XElement SavedList(string description) => Saved().Elements("LOOKUPLIST").Single(list => list.Attribute("description")!.Value == description);
 
-    private string[] Items() => TestMode().Elements("ITEM").Select(item => item.Attribute("display")!.Value).ToArray();
+    private XElement TestMode() => SavedList("Test Mode");
+
+    private string[] Items(string list = "Test Mode") => SavedList(list).Elements("ITEM").Select(item => item.Attribute("display")!.Value).ToArray();
+
+    /// <summary>
+    /// Gives the page the route of a list, as the router does when a list is clicked.
+    /// </summary>
+    private static void Open(IRenderedComponent<Lookups> lookups, Guid id, string list)
+    {
+        lookups.Render(parameters => parameters.Add(p => p.SelectedLookupDisplay, list).Add(p => p.Id, id.ToString()));
+        lookups.WaitForAssertion(() => Assert.Equal(System.Web.HttpUtility.UrlDecode(list), lookups.Find(".mud-selected-item h6").TextContent), Wait);
+    }
 
     private static IElement ListEntry(IRenderedComponent<Lookups> lookups, string description) =>
         lookups.FindAll(".mud-list-item").Single(item => item.QuerySelector("h6")?.TextContent == description);

@@ -340,7 +340,7 @@ public class Lookups : ComponentBase
     {
         // The dialog fills this instance in place, so its Description is read from the object
         // after the dialog closes.
-        var list = new LookupList();
+        var list = new LookupList { Items = new(), SourceList = new() };
         
         var options = new DialogOptions()
         {

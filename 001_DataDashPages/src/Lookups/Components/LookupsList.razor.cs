@@ -88,6 +88,9 @@ namespace DataDash.Pages.Lookups.Components
                 foreach (var list in LookupLists)
                 {
                     listBuilder.OpenComponent<MudListItem<string>>(5);
+                    // Keyed by the list itself, so an entry keeps its own selected state when a
+                    // new list is inserted above it.
+                    listBuilder.SetKey(list);
                     listBuilder.AddAttribute(6, "IconColor", (object)Color.Primary);
                     listBuilder.AddAttribute(7, "Icon", ListIcon);
                     listBuilder.AddAttribute(8, "Dense", (object)true);

@@ -150,7 +150,8 @@ namespace DataDash.Pages.Recipes.Components
                         listPaper.AddAttribute(16, "id", "recipeItems");
                         listPaper.AddAttribute(17, "Clickable", true);
                         // Passing Model as the selected value highlights the open recipe. This
-                        // works because each item's Value is its name.
+                        // works because each item's Value is its name, and each item is keyed by
+                        // it, so a reordered item keeps its own selected state.
                         listPaper.AddAttribute(18, "SelectedValue", (object)Model);
                         listPaper.AddAttribute(19, "Style", "height: 85vh; overflow-y: scroll");
                         listPaper.AddAttribute(20, "ChildContent", (RenderFragment)(list =>
@@ -175,6 +176,7 @@ namespace DataDash.Pages.Recipes.Components
             string recipeName = items[0].ToString();
 
             list.OpenComponent<MudListItem<string>>(21);
+            list.SetKey(recipeName);
             list.AddAttribute(22, "IconColor", Color.Primary);
             list.AddAttribute(23, "Icon", RecipeIcon);
             list.AddAttribute(24, "Dense", (bool?)true);
