@@ -284,10 +284,9 @@ namespace AlveZa
                     }
                 }
             }
-            // A line completes only when a chunk is exactly one of these three endings; a chunk
-            // like "ls\r\n" is stored but does not trigger a command until a separate ending chunk
-            // arrives.
-            if ((Data == "\r") || (Data == "\n") || (Data == "\r\n"))
+            // A line completes when a chunk ends with a line ending: a lone ending, as a
+            // character-mode client sends it, or a whole line like "ls\r\n" in line mode.
+            if (Data.EndsWith("\r") || Data.EndsWith("\n"))
             {
                 // Strips endings that came inside larger chunks. Example: buffer "ls\r\n" becomes
                 // "ls"; by this point the third replace has nothing left to match.

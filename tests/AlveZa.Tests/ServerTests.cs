@@ -66,6 +66,12 @@ namespace AlveZa.Tests
                     Assert.Equal("ls", Next(commands));
                     // The typed text and the "\r\n" chunk came back, the lone "\r" and "\n" did not.
                     Assert.Equal(" ls \r\n", Receive(client, 6));
+                    // A line-mode client sends each line with its ending in one chunk.
+                    Send(client, "dir\r\n");
+                    Send(client, "cd a\r\n");
+                    Assert.Equal("dir", Next(commands));
+                    Assert.Equal("cd a", Next(commands));
+                    Assert.Equal("dir\r\ncd a\r\n", Receive(client, 11));
                     Assert.False(commands.TryTake(out _, 300), "an empty line raised a command");
                     client.Client.ReceiveTimeout = 300;
                     Assert.Throws<IOException>(() => client.GetStream().Read(new byte[8], 0, 8));

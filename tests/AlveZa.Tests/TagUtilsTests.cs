@@ -15,7 +15,7 @@ namespace AlveZa.Tests
                 new object[] { "Batch", "N7:20", "20" },
                 new object[] { "Shared", "N7:25", "" },
                 new object[] { "Pressure", "F8:0", "" },
-                // Bit ranges count in bits: B3:32/0 with 64 bits is words 2 to 6.
+                // Bit ranges count in bits: B3:32/0 with 64 bits is words 2 to 5.
                 new object[] { "Status", "B3:32/0", "64" },
                 new object[] { "Alarms", "B3:48/0", "32" },
                 // Word 3 lies inside both bit ranges.

@@ -1,10 +1,18 @@
+using System.Collections.Immutable;
 using System.Data;
+using System.Xml.Linq;
 using AngleSharp.Dom;
 using Bunit;
 using DataDash.IO.Helpers;
+using LookupItem = DataDash.IO.Model.Engine.LookupItem;
+using LookupList = DataDash.IO.Model.Engine.LookupList;
+using DataDash.IO.Recipe;
 using DataDash.Pages.History;
 using DataDash.Pages.Recipes;
+using DataDash.Pages.Recipes.Components;
 using DataDash.Pages.Tags;
+using Microsoft.AspNetCore.Components;
+using StationStandIn;
 
 namespace DataDash.Tests;
 
@@ -18,6 +26,11 @@ public class DataPageTests(StationFixture station) : PageTest(station)
         var recipes = Context.Render<Recipes>(parameters => parameters
             .Add(p => p.Id, stationData.Id.ToString())
             .Add(p => p.Model, "Housing%20A100"));
+        // The same recipe open in another tab, whose save button an edit here leaves alone.
+        var otherTab = Context.Render<Recipes>(parameters => parameters
+            .Add(p => p.Id, stationData.Id.ToString())
+            .Add(p => p.Model, "Housing%20A100"));
+        otherTab.WaitForAssertion(() => Assert.Equal("12.5", Field(otherTab, "Target Pressure").GetAttribute("value")), Wait);
 
         recipes.WaitForAssertion(() =>
         {
@@ -32,6 +45,10 @@ public class DataPageTests(StationFixture station) : PageTest(station)
 
         Field(recipes, "Target Pressure").Change("14");
         recipes.WaitForAssertion(() => Assert.False(SaveChanges(recipes).HasAttribute("disabled")), Wait);
+        Assert.True(SaveChanges(otherTab).HasAttribute("disabled"));
+        // The other tab, with nothing changed, opens another recipe without asking.
+        ListItem(otherTab, "Cover C300").Click();
+        Eventually(() => Assert.EndsWith("/Recipe/Cover+C300", Navigation.Uri));
         SaveChanges(recipes).Click();
         Eventually(() => Assert.Equal(14.0, Row(stationData, "Housing A100")!["Pressure"]));
 
@@ -71,6 +88,49 @@ public class DataPageTests(StationFixture station) : PageTest(station)
         }, Wait);
         history.FindAll(".mud-table-pagination-actions button")[2].Click();
         history.WaitForAssertion(() => Assert.Equal(["SN10021", "Fail"], Cells(history, 0)), Wait);
+    }
+
+    [Fact]
+    public void RecipeFieldsShowAnUnsetValueAsEmpty()
+    {
+        RecipeGroupField Field(string name) => new(name, "", name);
+        var group = Context.Render<CascadingValue<Dictionary<string, object>>>(parameters => parameters
+            .Add(p => p.Value, new Dictionary<string, object> { ["Description"] = null!, ["Mode"] = null! })
+            .AddChildContent<RecipeGroup>(content => content
+                .Add(p => p.Group, new RecipeFieldGroup("General", [Field("Description"), Field("Mode")]))
+                .Add(p => p.FieldLookups, new Dictionary<string, LookupList> { ["Mode"] = new() { Items = [new LookupItem { Value = 0, Display = "Standard" }] } })));
+
+        Assert.Equal(2, group.FindAll(".mud-input-control").Count);
+        Assert.All(group.FindAll("input"), input => Assert.True(string.IsNullOrEmpty(input.GetAttribute("value"))));
+    }
+
+    [Fact]
+    public void HistoryShowsLookupTextForAFieldThatTwoListsName()
+    {
+        var folder = Path.Combine(Directory.CreateTempSubdirectory("datadash-lookups").FullName, "data");
+        StationFixture.CopyFolder(Path.Combine(AppContext.BaseDirectory, "data"), folder);
+        var lookups = XDocument.Load(Path.Combine(folder, "IdLookups.xml"));
+        lookups.Root!.Add(new XElement("LOOKUPLIST", new XAttribute("description", "Result Copy"),
+            new XElement("SOURCE", new XAttribute("path", "Table::TestResults::Field::Result"))));
+        lookups.Save(Path.Combine(folder, "IdLookups.xml"));
+        var server = new StationServer(0, folder);
+        server.Start();
+        try
+        {
+            var stationData = Station.NewStation();
+            stationData.Port = (ushort)server.Port;
+            StationsService.TryUpsert(stationData);
+
+            var history = Context.Render<History>(parameters => parameters
+                .Add(p => p.Id, stationData.Id.ToString())
+                .Add(p => p.SelectedTableDisplay, "Test+Results"));
+
+            history.WaitForAssertion(() => Assert.Equal(["SN10001", "Pass"], Cells(history, 0)), Wait);
+        }
+        finally
+        {
+            server.Stop();
+        }
     }
 
     [Fact]

@@ -29,6 +29,13 @@ public class LookupsPageTests(StationFixture station) : PageTest(station)
         Dialogs.WaitForAssertion(() => Assert.Equal("New Item 0", Dialogs.Find(".mud-dialog input").GetAttribute("value")), Wait);
         EditAndSave("Overheat");
         Eventually(() => Assert.Equal(["Overheat"], Items("Alarm Codes")));
+        // Of two entries with one display text, Delete removes the one clicked, here the later.
+        lookups.Find(".mud-fab").Click();
+        EditAndSave("Overheat");
+        Eventually(() => Assert.Equal(["Overheat", "Overheat"], Items("Alarm Codes")));
+        lookups.WaitForAssertion(() => lookups.FindAll("#lookupItems .mud-list-item").Single(item => item.TextContent.Contains("Value: [0]"))
+            .QuerySelector("button[title='Delete']")!.Click(), Wait);
+        Eventually(() => Assert.Equal(["-1"], SavedList("Alarm Codes").Elements("ITEM").Select(item => item.Attribute("value")!.Value)));
         ListEntry(lookups, "Alarm Codes").QuerySelector("button[title='Edit']")!.Click();
         EditAndSave("Alarm List");
         Eventually(() => Assert.Equal(["Alarm List", "Station Message", "Test Mode", "Test Result"], Lists()));

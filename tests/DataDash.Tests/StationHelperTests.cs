@@ -23,6 +23,7 @@ public class StationHelperTests(StationFixture station)
         var silent = station.NewStation();
         silent.Port = (ushort)FreePort();
         Assert.Null(await StationStatusHelper.GetStatusAsync(silent));
+        Assert.Null(await StationResponseHelper.ExtractResponseAsync("<html>Not Found</html>"));
     }
 
     [Fact]
@@ -47,7 +48,7 @@ public class StationHelperTests(StationFixture station)
         var stationData = station.NewStation();
         string[] columns = ["RecipeName", "Description", "Pressure", "Mode", "Torque"];
         object[] row = ["Test Recipe", "Inserted by a test", 10.5, 1, 3.0];
-        object[] changed = ["Test Recipe", "Changed by a test", 11.5, 0, 3.0];
+        object[] changed = ["Test Recipe", "Changed & saved = #1 + 2%", 11.5, 0, 3.0];
 
         Assert.True(await StationDataHelper.SetDataAsync(stationData, "Recipes", columns, null, row, true));
         Assert.False(await StationDataHelper.SetDataAsync(stationData, "Recipes", columns, null, row, true));
@@ -89,8 +90,10 @@ public class StationHelperTests(StationFixture station)
         Assert.Equal("9.5", (await StationTagHelper.GetValueAsync(station.NewStation(), torque))!.Value);
 
         await StationTagHelper.SetEnvironmentValueAsync(stationData, "BitmapQuality", 40);
+        await StationTagHelper.SetEnvironmentValueAsync(stationData, "StationName", "Leak Test 1 & 2");
         var environment = await StationFileHelper.GetFile<DataDash.IO.Model.Engine.Environment>(stationData, "Environment.xml");
         Assert.Equal("40", environment.ENVIRONMENTITEM.Single(item => item.Name == "BitmapQuality").Value);
+        Assert.Equal("Leak Test 1 & 2", environment.ENVIRONMENTITEM.Single(item => item.Name == "StationName").Value);
     }
 
     [Fact]
@@ -98,10 +101,14 @@ public class StationHelperTests(StationFixture station)
     {
         var stationData = station.NewStation();
         var engineData = await StationEngineDataEx.Load(stationData);
+        // A group the station doesn't have is answered with status 0 and passed over.
+        engineData.TagGroups.TagGroup.Add(new XmlTagGroup { GroupName = "Missing" });
         var updates = new System.Collections.Concurrent.BlockingCollection<TagValue[]>();
+        var otherTab = new System.Collections.Concurrent.BlockingCollection<TagValue[]>();
         StationTagUpdateHelper.Interval = 1;
 
         using (StationTagUpdateHelper.Subscribe(stationData, engineData.TagGroups, values => updates.Add(values.ToArray())))
+        using (StationTagUpdateHelper.Subscribe(stationData, engineData.TagGroups, values => otherTab.Add(values.ToArray())))
         {
             Assert.True(updates.TryTake(out var first, TimeSpan.FromSeconds(10)));
             Assert.Contains(first, value => value.FullPath == "TAGGROUP::Status::TAG::MessageCode" && value.Alias == "Station Message");
@@ -115,6 +122,9 @@ public class StationHelperTests(StationFixture station)
             } while (next.Length == 0);
 
             Assert.Equal(("PartCount", "43"), (Assert.Single(next).Name, next[0].Value));
+            // A second subscriber for the same station sees the change too.
+            Assert.True(SpinWait.SpinUntil(() => otherTab.TryTake(out var values, 100)
+                && values.Any(value => (value.Name, value.Value) == ("PartCount", "43")), TimeSpan.FromSeconds(10)));
         }
     }
 

@@ -1,5 +1,7 @@
+using System.Reflection;
 using Bunit;
 using DataDash.IO.Model;
+using DataDash.IO.Services;
 using DataDash.Pages.Home;
 using DataDash.Pages.Stations;
 using DataDash.Pages.Stations.Components;
@@ -16,7 +18,7 @@ public class StationPageTests(StationFixture station) : PageTest(station)
     }
 
     [Fact]
-    public void StationsShowsThePlaceholderThenCardsGroupedByLine()
+    public async Task StationsShowsThePlaceholderThenCardsGroupedByLineAndLetTheServiceGo()
     {
         var stations = Context.Render<Stations>();
         Assert.Contains("No stations yet", stations.Markup);
@@ -30,6 +32,10 @@ public class StationPageTests(StationFixture station) : PageTest(station)
             Assert.Equal(["Line A", "Line B"], stations.FindAll("h4").Select(heading => heading.TextContent));
             Assert.Equal(3, stations.FindAll(".mud-card").Count);
         }, Wait);
+
+        // Gone from the page, the page and its grid no longer listen to the service.
+        await Context.DisposeComponentsAsync();
+        Assert.Null(typeof(RefreshServiceBase).GetField("RefreshRequested", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(StationsService));
     }
 
     [Fact]
@@ -88,6 +94,25 @@ public class StationPageTests(StationFixture station) : PageTest(station)
             Assert.Contains("background-color: #F9A825FF; color: #000000FF", card.Markup);
         }, Wait);
         Assert.NotNull(card.Find($"img[id='{stationData.Id}']"));
+    }
+
+    [Fact]
+    public async Task LiveImageGivenAnotherStationShowsNoMoreOfTheFirstStationsScreen()
+    {
+        var screen = await File.ReadAllBytesAsync(Path.Combine(Station.DataFolder, "screen.png"));
+        var first = AddStation();
+        var second = Station.NewStation();
+        second.Port = (ushort)StationHelperTests.FreePort();
+        var image = Context.Render<StationLiveImage>(parameters => parameters.Add(p => p.StationData, first));
+        image.WaitForAssertion(() => Assert.Contains(Context.JSInterop.Invocations["setImage"],
+            invocation => (string)invocation.Arguments[0]! == first.Id.ToString()), Wait);
+
+        image.Render(parameters => parameters.Add(p => p.StationData, second));
+        await Task.Delay(3000);
+
+        // The second station doesn't answer, so the first one's screen may not be shown under its id.
+        Assert.DoesNotContain(Context.JSInterop.Invocations["setImage"],
+            invocation => (string)invocation.Arguments[0]! == second.Id.ToString() && ((byte[])invocation.Arguments[1]!).SequenceEqual(screen));
     }
 
     [Fact]

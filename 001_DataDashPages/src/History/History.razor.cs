@@ -165,8 +165,7 @@ public partial class History
         if (allLookups == null) return null;
 
         // Keys are the text after the last "::", so "Table::Samples::Field::Status" maps to
-        // "Status". A field listed by two lookup lists throws on ToDictionary, since DistinctBy
-        // only removes duplicates within one list.
+        // "Status". A field listed by two lookup lists takes the first of them.
         var map = allLookups.LookupLists.SelectMany(list => list.SourceList.Where(source =>
                                                                                       source.Path.StartsWith($"Table::{SelectedTable.Name}::Field::",
                                                                                                              StringComparison.CurrentCultureIgnoreCase))
@@ -174,8 +173,8 @@ public partial class History
                                                                 {
                                                                     source.Path,
                                                                     List = list
-                                                                })
-                                                            .DistinctBy(element => element.Path))
+                                                                }))
+                                                            .DistinctBy(element => element.Path)
                             .ToDictionary(val => val.Path.Substring(val.Path.LastIndexOf("::", StringComparison.Ordinal) + 2,
                                                                     val.Path.Length -
                                                                     (val.Path.LastIndexOf("::", StringComparison.Ordinal) + 2)),

@@ -254,8 +254,7 @@ public class Lookups : ComponentBase
     
     private async Task OnSearch(string searchTerm)
     {
-        // The stored term is lower-cased for the item list. The ranking below uses the term as
-        // typed.
+        // The term is lower-cased once, for the item list and for the ranking below.
         SearchTerm = searchTerm.ToLower();
         
         if (string.IsNullOrWhiteSpace(searchTerm))
@@ -270,8 +269,8 @@ public class Lookups : ComponentBase
             // "12.5" and never "12,5". Higher scores come first.
             Elements = Elements?.OrderByDescending(item =>
                 Math.Max(
-                    Fuzz.PartialRatio(searchTerm, item.Display.ToLower()),
-                    Fuzz.PartialRatio(searchTerm, item.Value.ToString(System.Globalization.CultureInfo.InvariantCulture))
+                    Fuzz.PartialRatio(SearchTerm, item.Display.ToLower()),
+                    Fuzz.PartialRatio(SearchTerm, item.Value.ToString(System.Globalization.CultureInfo.InvariantCulture))
                 )
             );
         }
@@ -355,8 +354,9 @@ public class Lookups : ComponentBase
         var dialog = await DialogService?.ShowAsync<LookupListEditDialog>("Edit Name", parameters, options)!;
         var result = await dialog.Result;
         
-        // A cancelled dialog or an empty Description drops the new list without saving.
-        if (!result.Canceled && !string.IsNullOrEmpty(list.Description))
+        // A cancelled dialog, an empty Description or lists not loaded yet drop the new list
+        // without saving, so the stored lists are not overwritten.
+        if (!result.Canceled && !string.IsNullOrEmpty(list.Description) && LookupLists != null)
         {
             // New lists go to the top of the collection before it is saved.
             LookupLists?.Insert(0, list);

@@ -28,10 +28,14 @@ public partial class Recipes : ComponentBase {
     private StationsService StationsService { get; set; }
     
     /// <summary>
-    /// Static, so every instance of this page overwrites it in its constructor; the save button
-    /// reloads through whichever instance was built last.
+    /// Set in the constructor, so the save button reloads through its own page.
     /// </summary>
-    private static Action ReloadRecipesFromCache;
+    private Action ReloadRecipesFromCache;
+
+    /// <summary>
+    /// This page's save button, whose modified flag its list and fields share.
+    /// </summary>
+    internal RecipeSaveButton SaveButton { get; private set; }
 
 
     private StationEngineData _engineData;
@@ -56,7 +60,7 @@ public partial class Recipes : ComponentBase {
             _stationData = value;
 
             // Fire-and-forget: the engine data arrives later on a pool thread, and its setter
-            // starts the recipe load from there.
+            // queues the recipe load on the renderer.
             Task.Run(async () => {
                 EngineData = await EngineBeltaDorice.Get(_stationData);
             });
@@ -95,7 +99,7 @@ public partial class Recipes : ComponentBase {
 
             // Rows can be keyed only once the recipe is known, since the lookup field names the
             // key column.
-            if (MainRecipe == null || RecipeData == null) return;
+            if (MainRecipe == null || RecipeData == null || !RecipeData.Tables[0].Columns.Contains(MainRecipe.LookupField)) return;
 
             var lookupIndex = RecipeData.Tables[0].Columns[MainRecipe.LookupField].Ordinal;
             
@@ -124,11 +128,10 @@ public partial class Recipes : ComponentBase {
             _engineData = value;
 
             // Recipes are loaded only once engine data with a recipe section exists; until then
-            // the page shows its loading text.
+            // the page shows its loading text. They load on the renderer, where a failure is
+            // kept in the returned task instead of ending the process.
             if (EngineData is {Recipes: not null}) {
-                Task.Run(() => {
-                    LoadRecipes();
-                });
+                InvokeAsync(() => LoadRecipes());
             }
         }
     }
@@ -142,8 +145,8 @@ public partial class Recipes : ComponentBase {
                 list.SourceList
                     .Where(source => source.Path.StartsWith($"Table::{MainRecipe?.SourceTable}::Field::", StringComparison.CurrentCultureIgnoreCase))
                     .Select(source => new { Path = source.Path, List = list })
-                    .DistinctBy(element => element.Path)
             )
+            .DistinctBy(element => element.Path)
             .ToDictionary(
                 val => {
                     var path = val.Path;
@@ -168,9 +171,10 @@ public partial class Recipes : ComponentBase {
         }
     }
 
-    private async void LoadRecipes(bool force = false) {
-        // Cleared before reloading so a freshly loaded recipe is not reported as modified.
-        RecipeSaveButton.RecipeModifiedFlag = false;
+    private async Task LoadRecipes(bool force = false) {
+        // Cleared before reloading so a freshly loaded recipe is not reported as modified. The
+        // button is there once the page has rendered its recipes.
+        SaveButton?.RecipeModifiedFlag = false;
         MainRecipe = EngineData.Recipes.RecipeList.FirstOrDefault(recipe => recipe.ShowToUser);
         FieldLookups = GetFieldsWithLookups();
         RecipeTableConfiguration = EngineData?.Tables?.TableList.FirstOrDefault(table => table.Name == MainRecipe?.SourceTable);
@@ -300,7 +304,7 @@ public partial class Recipes : ComponentBase {
             Snackbar.Add($"Recipe '{Model}' saved successfully.", Severity.Success);
             
             // Cleared only on success, so a failed save keeps the unsaved-changes state.
-            RecipeSaveButton.RecipeModifiedFlag = false;
+            SaveButton.RecipeModifiedFlag = false;
         }
         else
         {

@@ -8,7 +8,7 @@ using System.Globalization;
 
 namespace DataDash.Pages.Stations;
 
-public class StationGrid : ComponentBase
+public class StationGrid : ComponentBase, IDisposable
 {
     private StationsService _stationsService;
     
@@ -19,11 +19,12 @@ public class StationGrid : ComponentBase
         set
         {
             _stationsService = value;
-            // Subscribed each time the service is injected, with no matching unsubscribe in this
-            // component.
+            // Subscribed each time the service is injected; Dispose unsubscribes.
             _stationsService.RefreshRequested += RefreshGroupings;
         }
     }
+
+    public void Dispose() => _stationsService.RefreshRequested -= RefreshGroupings;
 
     private Dictionary<string, StationData[]> GroupedStations { get; set; } = new();
 

@@ -9,9 +9,10 @@ using DataDash.IO.Model;
 namespace DataDash.Pages.Stations;
 
 [Route("/Stations")]
-public class Stations : ComponentBase
+public class Stations : ComponentBase, IDisposable
 {
     private StationsService _stationsService;
+    private Action _refresh;
     
     [Inject]
     private IDialogService DialogService { get; set; }
@@ -24,13 +25,15 @@ public class Stations : ComponentBase
         {
             _stationsService = value;
             // Re-renders this page when the service asks for a refresh, so it can switch between
-            // the grid and the empty-list placeholder.
-            _stationsService.RefreshRequested += () =>
+            // the grid and the empty-list placeholder. Dispose removes the handler again.
+            _stationsService.RefreshRequested += _refresh = () =>
             {
                 InvokeAsync(StateHasChanged);
             };
         }
     }
+
+    public void Dispose() => _stationsService.RefreshRequested -= _refresh;
 
     /// <summary>
     /// This is async void because it is bound to a click callback. An exception thrown after the

@@ -17,8 +17,13 @@ internal static class StreamReaderExtensions
                 char c = (char)sr.Read();
                 sb.Append(c);
 
+                // A char that breaks a partial match may start the delimiter over.
                 if (c != delim[i])
-                    break;
+                {
+                    if (c != delim[0])
+                        break;
+                    i = 0;
+                }
 
                 if (i == delim.Length - 1)
                 {

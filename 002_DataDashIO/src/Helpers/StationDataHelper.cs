@@ -8,13 +8,13 @@ namespace DataDash.IO.Helpers;
 
 public static class StationDataHelper
 {
-    private static readonly BinaryFormatter BinaryFormatter = new();
+    private static readonly BinaryFormatter BinaryFormatter = new() { Binder = new StationTypeBinder(typeof(DataSet), typeof(SerializationFormat), typeof(Version)) };
 
     public static async Task<DataSet?> GetDataAsync(StationData stationData, string tableName, int? page = null,
         int? pageSize = null,
         string? sortField = null, string sortDirection = null, CriterionCollection? criterion = null)
     {
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
@@ -53,7 +53,7 @@ public static class StationDataHelper
     public static async Task<int> GetRowCountAsync(StationData stationData, string tableName,
         CriterionCollection? criterion = null)
     {
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
@@ -83,7 +83,7 @@ public static class StationDataHelper
     public static async Task<bool> SetDataAsync(StationData stationData, string tableName,
         IEnumerable<string> columns, object[]? oldData, object[] newData, bool insert = false)
     {
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
@@ -91,7 +91,7 @@ public static class StationDataHelper
             var colArray = columns as string[] ?? columns.ToArray();
             var response = await client.GetAsync("/SetData?Table=" + tableName + "&" + string.Join("&",
                 columns.Select((field, index) => new Tuple<string, object?, object>(field, oldData?[index], newData[index]))
-                    .Select(tup => $"{tup.Item1}_OLD={tup.Item2?.ToString() ?? "[NULL]"}&{tup.Item1}_NEW={tup.Item3?.ToString() ?? "[NULL]"}")) + "&Insert=" + (insert ? "True" : "False"));
+                    .Select(tup => $"{tup.Item1}_OLD={Uri.EscapeDataString(tup.Item2?.ToString() ?? "[NULL]")}&{tup.Item1}_NEW={Uri.EscapeDataString(tup.Item3?.ToString() ?? "[NULL]")}")) + "&Insert=" + (insert ? "True" : "False"));
 
             if (response.IsSuccessStatusCode)
             {
@@ -113,7 +113,7 @@ public static class StationDataHelper
     public static async Task<bool> DeleteDataAsync(StationData stationData, string tableName,
         IEnumerable<string> columns, object[] oldData)
     {
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
@@ -121,7 +121,7 @@ public static class StationDataHelper
             var response = await client.GetAsync("/DeleteData?Table=" + tableName + "&" + string.Join("&",
                 columns.Select((field, index) => new Tuple<string, object>(field, oldData[index]))
                     .Where(tup => tup.Item2?.GetType() != typeof(DateTime))
-                    .Select(tup => tup.Item1 + "_OLD=" + (tup.Item2?.ToString() ?? "[NULL]"))));
+                    .Select(tup => tup.Item1 + "_OLD=" + Uri.EscapeDataString(tup.Item2?.ToString() ?? "[NULL]"))));
 
             if (response.IsSuccessStatusCode)
             {

@@ -13,7 +13,7 @@ namespace DataDash.IO.Helpers;
 
 public static class StationFileHelper
 {
-    private static readonly BinaryFormatter BinaryFormatter = new();
+    private static readonly BinaryFormatter BinaryFormatter = new() { Binder = new StationTypeBinder() };
     private const string ConfigPrefix = "%%SPECIAL::CONFIGURATIONDATAPATH%%";
 
     public static async Task<T> GetFile<T>(StationData stationData, string filePath, bool prefixConfig = true)
@@ -43,7 +43,7 @@ public static class StationFileHelper
 
     public static async Task<byte[]?> GetFile(StationData stationData, string filePath, bool prefixConfig = true)
     {
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
@@ -82,9 +82,9 @@ public static class StationFileHelper
 
     public static async Task<bool> PutFile(StationData stationData, string fileName, byte[] bytes)
     {
-        TcpClient client = new TcpClient(stationData.Address, (int)stationData.Port);
-        client.SendTimeout = StationImageHelper.SettingsService.Settings.TimeoutSeconds;
-        client.ReceiveTimeout = StationImageHelper.SettingsService.Settings.TimeoutSeconds;
+        using TcpClient client = new TcpClient(stationData.Address, (int)stationData.Port);
+        client.SendTimeout = StationImageHelper.SettingsService.Settings.TimeoutSeconds * 1000;
+        client.ReceiveTimeout = StationImageHelper.SettingsService.Settings.TimeoutSeconds * 1000;
         try
         {
             var beltadorFile = new BeltaDorFile(Assembly.GetExecutingAssembly().Location)

@@ -102,7 +102,7 @@ public static class StationImageHelper
 
     private static async Task<byte[]?> ObtainImageBuffer(this StationData stationData)
     {
-        var client = new TcpClient { ReceiveTimeout = 5000, SendTimeout = 5000 };
+        using var client = new TcpClient { ReceiveTimeout = 5000, SendTimeout = 5000 };
 
         try
         {

@@ -17,18 +17,18 @@ public class StationResponseHelper
 
     public static async Task<StationEngineResponse?> ExtractResponseAsync(string xml)
     {
-        var status = Regex.Match(xml, StatusRegex)?.Value;
-        var compressed = Regex.Match(xml, CompressedRegex)?.Value;
+        var status = Regex.Match(xml, StatusRegex);
+        var compressed = Regex.Match(xml, CompressedRegex);
         var objectClass = Regex.Match(xml, ClassRegex)?.Value;
-        var data = Regex.Match(xml, DataRegex)?.Value;
+        var data = Regex.Match(xml, DataRegex);
 
-        if (status != null && compressed != null && data != null)
+        if (status.Success && compressed.Success && data.Success)
         {
             return new StationEngineResponse(
-                Convert.ToInt32(status),
-                Convert.ToBoolean(compressed),
+                Convert.ToInt32(status.Value),
+                Convert.ToBoolean(compressed.Value),
                 objectClass,
-                data);
+                data.Value);
         }
 
         return null;

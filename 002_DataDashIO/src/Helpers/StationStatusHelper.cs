@@ -64,9 +64,9 @@ public static class StationStatusHelper
     {
         try
         {
-            var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(2.5) };
+            using var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(2.5) };
             httpClient.BaseAddress = new Uri($"http://{stationData.Address}:{stationData.Port}");
-            var response = await httpClient.GetAsync("/Status");
+            using var response = await httpClient.GetAsync("/Status");
 
             return (await StationResponseHelper.ExtractResponseAsync(response))?.Data;
         }

@@ -67,7 +67,7 @@ public static class StationTagHelper
 
     private static async Task<TagValue?> InternalGetValueAsync(StationData stationData, string fullTagPath)
     {
-        var httpClient = new HttpClient
+        using var httpClient = new HttpClient
         {
             Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds)
         };
@@ -75,7 +75,7 @@ public static class StationTagHelper
         try
         {
             httpClient.BaseAddress = new Uri($"http://{stationData.Address}:{stationData.Port}");
-            var response = await httpClient.GetAsync($"/READ?TAGSCOPE=TAG&TAGNAME={fullTagPath}&VALUEONLY=TRUE");
+            using var response = await httpClient.GetAsync($"/READ?TAGSCOPE=TAG&TAGNAME={fullTagPath}&VALUEONLY=TRUE");
 
             var responseData = await StationResponseHelper.ExtractResponseAsync(response);
             if (responseData != null)
@@ -91,7 +91,7 @@ public static class StationTagHelper
 
     public static async Task<TagValue?> SetValueAsync(StationData stationData, string fullTagPath, string value)
     {
-        var httpClient = new HttpClient
+        using var httpClient = new HttpClient
         {
             Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds)
         };
@@ -99,7 +99,7 @@ public static class StationTagHelper
         try
         {
             httpClient.BaseAddress = new Uri($"http://{stationData.Address}:{stationData.Port}");
-            var response = await httpClient.GetAsync($"/WRITE?WRITESTYLE=KEYPAIR&{fullTagPath}={value}");
+            using var response = await httpClient.GetAsync($"/WRITE?WRITESTYLE=KEYPAIR&{fullTagPath}={Uri.EscapeDataString(value)}");
 
             var responseData = await StationResponseHelper.ExtractResponseAsync(response);
             if (responseData != null)
@@ -115,7 +115,7 @@ public static class StationTagHelper
 
     public static async Task<TagValue?> SetEnvironmentValueAsync(StationData stationData, string varName, object value)
     {
-        var httpClient = new HttpClient
+        using var httpClient = new HttpClient
         {
             Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds)
         };
@@ -123,7 +123,7 @@ public static class StationTagHelper
         try
         {
             httpClient.BaseAddress = new Uri($"http://{stationData.Address}:{stationData.Port}");
-            var response = await httpClient.GetAsync($"/UPDATEENVIRONMENTITEM?ITEMNAME={varName}&ITEMVALUE={value}");
+            using var response = await httpClient.GetAsync($"/UPDATEENVIRONMENTITEM?ITEMNAME={Uri.EscapeDataString(varName)}&ITEMVALUE={Uri.EscapeDataString(value.ToString())}");
 
             var responseData = await StationResponseHelper.ExtractResponseAsync(response);
             if (responseData != null)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +24,10 @@ public static class StationTagUpdateHelper
     private static string RequestText(string groupName) => "GET /Read?TagScope=TAGGROUP&GROUPNAME=" + groupName + HttpMessageSuffix;
     private static readonly ConcurrentDictionary<StationData, IObservable<IEnumerable<TagValue>>> ObservableCache = new();
     private static readonly ConcurrentDictionary<StationData, Dictionary<string, string>> TagCache = new();
-    private static readonly BinaryFormatter Formatter = new();
+    private static readonly BinaryFormatter Formatter = new()
+    {
+        Binder = new StationTypeBinder(typeof(TagGroup), typeof(TagCollection), typeof(Tag), typeof(Tag.Tag_Type), typeof(DictionaryEntry), typeof(object))
+    };
     public static int Interval { get; set; } = 5;
 
     public static IDisposable Subscribe(StationData stationData, XmlTagGroups xmlTagGroups,
@@ -34,7 +38,7 @@ public static class StationTagUpdateHelper
 
         // Tag State every time we connect because we need a full refresh of the tags
         if (TagCache.TryGetValue(stationData, out var tagState))
-            tagState?.Clear();
+            lock (tagState) tagState.Clear();
 
         return ObservableCache[stationData].Subscribe(onNext);
     }
@@ -45,7 +49,9 @@ public static class StationTagUpdateHelper
         return Observable
             .FromAsync(() => GetValuesAsync(stationData, xmlTagGroups))
             .RetryWhen(ex => ex.Delay(TimeSpan.FromSeconds(2))) // Delay before retrying in case of failures
-            .RepeatWhen(obs => obs.Delay(TimeSpan.FromSeconds(Interval)));
+            .RepeatWhen(obs => obs.Delay(TimeSpan.FromSeconds(Interval)))
+            // One poll for all of a station's subscribers, so they see the same changes.
+            .Publish().RefCount();
     }
 
     private static async Task<IEnumerable<TagValue>> GetValuesAsync(StationData stationData,
@@ -56,7 +62,8 @@ public static class StationTagUpdateHelper
         foreach (var xmlTagGroup in xmlTagGroups.TagGroup)
         {
             var tagGroup = await ReadTagGroupAsync(stationData, xmlTagGroup);
-            tags.AddRange(tagGroup.Tags.Values.Cast<Tag>());
+            if (tagGroup != null)
+                tags.AddRange(tagGroup.Tags.Values.Cast<Tag>());
         }
 
         if (!tags.Any())
@@ -82,6 +89,7 @@ public static class StationTagUpdateHelper
         if (TagCache.TryGetValue(stationData, out var tagState))
         {
             var changedTags = new List<TagValue>();
+            lock (tagState)
             foreach (var tagValue in tagValues)
             {
                 if (!tagState.ContainsKey(tagValue.FullPath))
@@ -106,14 +114,14 @@ public static class StationTagUpdateHelper
 
     private static async Task<TagGroup?> ReadTagGroupAsync(StationData stationData, XmlTagGroup tagGroup)
     {
-        TcpClient client = new();
+        using TcpClient client = new();
         await client.ConnectAsync(stationData.Address, (int)stationData.Port);
 
-        var clientStream = client.GetStream();
+        await using var clientStream = client.GetStream();
         var requestMsg = Encoding.UTF8.GetBytes(RequestText(tagGroup.GroupName));
         await clientStream.WriteAsync(requestMsg);
 
-        var sr = new StreamReader(clientStream);
+        using var sr = new StreamReader(clientStream);
         var response = sr.ReadUntil(HttpMessageSuffix);
 
         var responseData = await StationResponseHelper.ExtractResponseAsync(response);

@@ -99,7 +99,7 @@ public partial class DataViewer
         {
             var lookupList = FieldLookups[columnName];
             var definedText =
-                lookupList.Items.FirstOrDefault(item => item.Value.ToString(CultureInfo.InvariantCulture) == value.ToString());
+                lookupList.Items.FirstOrDefault(item => item.Value.ToString(CultureInfo.InvariantCulture) == Convert.ToString(value, CultureInfo.InvariantCulture));
             if (definedText != null) return definedText.Display;
         }
 

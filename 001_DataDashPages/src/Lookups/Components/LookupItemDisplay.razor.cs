@@ -70,13 +70,12 @@ namespace DataDash.Pages.Lookups.Components
         }
 
         /// <summary>
-        /// Removes the first entry in the selected list whose Display text equals this item's, not
-        /// necessarily this exact instance. With duplicate display texts, an earlier entry may be
-        /// the one removed. If no entry matches, nothing is removed or saved.
+        /// Removes this exact entry from the selected list, even when another shares its Display
+        /// text. If it is no longer in the list, nothing is removed or saved.
         /// </summary>
         private void Delete()
         {
-            var selectedItem = SelectedLookup.Items.FirstOrDefault(item => item.Display == Item.Display);
+            var selectedItem = SelectedLookup.Items.FirstOrDefault(item => ReferenceEquals(item, Item));
             if (selectedItem != null)
             {
                 SelectedLookup.Items.Remove(selectedItem);

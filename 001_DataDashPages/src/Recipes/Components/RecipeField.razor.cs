@@ -19,6 +19,8 @@ namespace DataDash.Pages.Recipes.Components
         [Parameter] public RecipeGroupField RecipeGroupField { get; set; }
         [Parameter] public Dictionary<string, LookupList> FieldLookups { get; set; }
 
+        [CascadingParameter] public Recipes RecipesPage { get; set; }
+
         [CascadingParameter]
         public Dictionary<string, object> ModelData
         {
@@ -40,13 +42,13 @@ namespace DataDash.Pages.Recipes.Components
                         LookupList FieldLookup = FieldLookups[fieldName];
                         // Matching is done on string forms, so a stored 5 and a lookup value "5"
                         // count as equal. If no item matches, the displayed value becomes null.
-                        LookupItem ValueLookup = FieldLookup.Items.FirstOrDefault(item => item.Value.ToString() == ModelData[fieldName].ToString());
+                        LookupItem ValueLookup = FieldLookup.Items.FirstOrDefault(item => item.Value.ToString() == ModelData[fieldName]?.ToString());
                         valToView = ValueLookup?.Display;
                     }
                     else
                     {
                         // Just use value to view
-                        valToView = ModelData[fieldName].ToString();
+                        valToView = ModelData[fieldName]?.ToString();
                     }
 
                     // InitialValue has to be set before Value, because the Value setter compares
@@ -84,10 +86,10 @@ namespace DataDash.Pages.Recipes.Components
 
                 if (_modified)
                 {
-                    // The shared flag is only ever raised here, never cleared, so reverting a
+                    // The page's flag is only ever raised here, never cleared, so reverting a
                     // field leaves the page marked as modified. RecipeList clears it after
                     // navigating away.
-                    RecipeSaveButton.RecipeModifiedFlag = true;
+                    RecipesPage.SaveButton.RecipeModifiedFlag = true;
                 }
 
                 // The primary palette colour marks changed fields and the surface colour marks

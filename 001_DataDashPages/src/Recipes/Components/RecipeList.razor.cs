@@ -56,6 +56,7 @@ namespace DataDash.Pages.Recipes.Components
         }
 
         [Inject] private IJSRuntime JS { get; set; }
+        [CascadingParameter] public Recipes RecipesPage { get; set; }
         private IOrderedEnumerable<object[]> OrderedData { get; set; }
 
         public string SearchTerm { get; set; }
@@ -74,15 +75,14 @@ namespace DataDash.Pages.Recipes.Components
             {
                 // Rows with fewer than two columns are dropped here but kept in the unsearched
                 // order. A row's score is its best partial-ratio match (0 to 100) on either the
-                // name or the secondary text. Only the row text is lower-cased, so an upper-case
-                // search term scores lower.
+                // name or the secondary text. Term and row text are both lower-cased.
                 OrderedData = RecipeData
                     .Tables[0]
                     .Rows
                     .Cast<DataRow>()
                     .Select(row => row.ItemArray)
                     .Where(items => items.Length > 1)
-                    .OrderByDescending(items => Math.Max(Fuzz.PartialRatio(SearchTerm, items[0].ToString().ToLower()), Fuzz.PartialRatio(SearchTerm, items[1].ToString().ToLower())));
+                    .OrderByDescending(items => Math.Max(Fuzz.PartialRatio(SearchTerm?.ToLower(), items[0].ToString().ToLower()), Fuzz.PartialRatio(SearchTerm?.ToLower(), items[1].ToString().ToLower())));
 
                 // Jumps the list back to the top so the best matches are visible. The call is not
                 // awaited.
@@ -109,15 +109,15 @@ namespace DataDash.Pages.Recipes.Components
 
         private async Task Navigate(string recipe)
         {
-            // The dialog appears only when some field has raised the shared modified flag.
-            if(!RecipeSaveButton.RecipeModifiedFlag || await ConfirmLeaveRecipe(Model))
+            // The dialog appears only when some field has raised the page's modified flag.
+            if(!RecipesPage.SaveButton.RecipeModifiedFlag || await ConfirmLeaveRecipe(Model))
             {
                 // The recipe name is URL-encoded because names can contain characters that are not
                 // valid in a path segment.
                 NavigationManager.NavigateTo($"/Recipes/{Id}/Recipe/{HttpUtility.UrlEncode(recipe)}", false, false);
                 
                 // This updates AFTER the naviagtion is fired so its okay to set this to false after.
-                RecipeSaveButton.RecipeModifiedFlag = false;
+                RecipesPage.SaveButton.RecipeModifiedFlag = false;
             }
         }
 

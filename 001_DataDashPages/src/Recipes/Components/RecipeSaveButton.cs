@@ -7,14 +7,14 @@ public partial class RecipeSaveButton : ComponentBase
 {
 
     /// <summary>
-    /// Static, so the flag is shared by every instance in the process; the last constructed button
-    /// receives the re-render callbacks.
+    /// Each Recipes page has its own button, and so its own flag, which the page cascades to its
+    /// list and fields.
     /// </summary>
-    private static bool _recipeModifiedFlag;
+    private bool _recipeModifiedFlag;
 
-    private static Action _internalStateHasChanged;
+    private Action _internalStateHasChanged;
 
-    private static Action _internalReloadRecipes;
+    private Action _internalReloadRecipes;
 
     private Action _reloadRecipesFromCache;
 
@@ -37,7 +37,7 @@ public partial class RecipeSaveButton : ComponentBase
     [Parameter]
     public Action SaveCurrentRecipe { get; set; }
 
-    public static bool RecipeModifiedFlag
+    public bool RecipeModifiedFlag
     {
         get => _recipeModifiedFlag;
         set

@@ -32,6 +32,13 @@ public partial class StationLiveImage : ComponentBase, IDisposable
         get => _stationData;
         set
         {
+            // Another station drops the subscriptions of the one shown before.
+            if (!Equals(_stationData, value))
+            {
+                Dispose();
+                _observer = _onlineObserver = null;
+            }
+
             _stationData = value;
             
             // Fire-and-forget: pushes the configured screenshot quality to the station.
@@ -47,7 +54,7 @@ public partial class StationLiveImage : ComponentBase, IDisposable
                     SetImageAsync(value.Id.ToString(), lastCachedBytes);
                 }
 
-                // The ??= keeps a single image subscription even if the parameter is set again.
+                // The ??= keeps a single image subscription even if the same station is set again.
                 // Frames are tagged with the current _stationData id.
                 _observer ??= await StationImageHelper.Subscribe(
                     value,

@@ -101,23 +101,26 @@ public class TagViewer : ComponentBase, IDisposable
             return;
         }
         
-        foreach (var value in tagValues)
+        // Updates arrive from the subscription callback, so the set is changed and rendered on
+        // the renderer, where the table and OnSearch enumerate it.
+        InvokeAsync(() =>
         {
-            // TryGetValue returns the element already held in the set, so only its Value is
-            // changed. The row object the table renders stays the same.
-            if (Elements.TryGetValue(value, out var existing))
+            foreach (var value in tagValues)
             {
-                existing.Value = value.Value;
+                // TryGetValue returns the element already held in the set, so only its Value is
+                // changed. The row object the table renders stays the same.
+                if (Elements.TryGetValue(value, out var existing))
+                {
+                    existing.Value = value.Value;
+                }
+                else
+                {
+                    Elements.Add(value);
+                }
             }
-            else
-            {
-                Elements.Add(value);
-            }
-        }
         
-        // Updates arrive from the subscription callback, so rendering is marshalled onto the
-        // renderer.
-        InvokeAsync(StateHasChanged);
+            StateHasChanged();
+        });
     }
 
     public void Dispose()
@@ -128,7 +131,6 @@ public class TagViewer : ComponentBase, IDisposable
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudTable<TagValue>>(0);
-        builder.AddAttribute(1, "ref", _tableRef);
         // The table enumerates Elements directly. Reassigning Elements in OnSearch therefore
         // changes the row order on the next render.
         builder.AddAttribute(2, "Items", Elements);
@@ -191,6 +193,7 @@ public class TagViewer : ComponentBase, IDisposable
             row.AddAttribute(45, "SearchTerm", SearchTerm);
             row.CloseComponent();
         }));
+        builder.AddComponentReferenceCapture(46, table => _tableRef = (MudTable<TagValue>)table);
         builder.CloseComponent();
     }
 }

@@ -47,14 +47,14 @@ namespace AlveZa.Components.Communications
             {
                 Request result;
                 // Out of range reads return null instead of throwing; out of range writes are
-                // silently ignored.
-                if (index < 0 || index >= this.Count)
+                // silently ignored. The range check runs under the lock with the read.
+                lock (this.objSyncLock)
                 {
-                    result = null;
-                }
-                else
-                {
-                    lock (this.objSyncLock)
+                    if (index < 0 || index >= this.Count)
+                    {
+                        result = null;
+                    }
+                    else
                     {
                         result = base[index];
                     }
@@ -80,7 +80,9 @@ namespace AlveZa.Components.Communications
             {
                 Request result = default(Request);
                 // Scans from the newest entry, so with duplicate GUIDs the most recently added
-                // match wins; returns null when none match.
+                // match wins; returns null when none match. The whole scan holds the lock, so no
+                // removal moves the entries under it.
+                lock (this.objSyncLock)
                 for (int i = this.Count - 1; i >= 0; i += -1)
                 {
                     // Ordinal, case-sensitive comparison of the GUID text.

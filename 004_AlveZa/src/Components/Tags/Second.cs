@@ -490,9 +490,9 @@ namespace AlveZa.Components.Tags
 
                 List<object[]> structs = groupmap[sa[0]];
 
-                // The upper bound is inclusive. For example, a range starting at 10 with size 20
-                // matches elements 10 through 30.
-                retstr.AddRange(structs.Where(test => Convert.ToInt32(sa[1]) >= Convert.ToInt32(test[0]) && Convert.ToInt32(sa[1]) <= Convert.ToInt32(test[0]) + Convert.ToInt32(test[1])).Select(test => Convert.ToString(test[2])));
+                // The upper bound is exclusive. For example, a range starting at 10 with size 20
+                // matches elements 10 through 29.
+                retstr.AddRange(structs.Where(test => Convert.ToInt32(sa[1]) >= Convert.ToInt32(test[0]) && Convert.ToInt32(sa[1]) < Convert.ToInt32(test[0]) + Convert.ToInt32(test[1])).Select(test => Convert.ToString(test[2])));
             }
             if (retstr.Count == 0)
             {

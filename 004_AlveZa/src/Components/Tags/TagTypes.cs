@@ -704,15 +704,19 @@ namespace AlveZa.Components.Tags
         }
 
         /// <summary>
-        /// Works on a snapshot copy, taken outside the lock. Returns the first group with that
+        /// Works on a snapshot copy, taken under the lock. Returns the first group with that
         /// name, or null if there is none. Group names are compared case-sensitively.
         /// </summary>
         public virtual TagGroup this[string sGroupName]
         {
             get
             {
-                var items = new TagGroup[List.Count];
-                List.CopyTo(items, 0);
+                TagGroup[] items;
+                lock (ObjSyncLock)
+                {
+                    items = new TagGroup[List.Count];
+                    List.CopyTo(items, 0);
+                }
                 return items.FirstOrDefault(taggr => taggr.GroupName == sGroupName);
             }
         }
