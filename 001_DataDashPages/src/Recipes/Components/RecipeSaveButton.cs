@@ -12,27 +12,8 @@ public partial class RecipeSaveButton : ComponentBase
     /// </summary>
     private bool _recipeModifiedFlag;
 
-    private Action _internalStateHasChanged;
-
-    private Action _internalReloadRecipes;
-
-    private Action _reloadRecipesFromCache;
-
-    public RecipeSaveButton()
-    {
-        _internalStateHasChanged = () => InvokeAsync(StateHasChanged);
-    }
-    
     [Parameter]
-    public Action ReloadRecipesFromCache
-    {
-        get => _reloadRecipesFromCache;
-        set
-        {
-            _reloadRecipesFromCache = value;
-            _internalReloadRecipes = value;
-        }
-    }
+    public Action ReloadRecipesFromCache { get; set; }
     
     [Parameter]
     public Action SaveCurrentRecipe { get; set; }
@@ -55,10 +36,10 @@ public partial class RecipeSaveButton : ComponentBase
             
             if (reloadRecipesFromCache)
             {
-                _internalReloadRecipes?.Invoke();
+                ReloadRecipesFromCache?.Invoke();
             }
             
-            _internalStateHasChanged?.Invoke();
+            InvokeAsync(StateHasChanged);
         }
     }
 }
