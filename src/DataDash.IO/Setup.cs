@@ -14,7 +14,7 @@ public static class Setup
         var stationsService = new StationsService();
         services.AddSingleton(settingsService);
         services.AddSingleton(stationsService);
-        services.AddSingleton<EngineBeltaDorice>();
+        services.AddSingleton<EngineDataService>();
 
         StationImageHelper.SettingsService = settingsService;
         StationImageHelper.StationsService = stationsService;

@@ -11,7 +11,7 @@ public class ServiceTests(StationFixture station)
     [Fact]
     public async Task EngineGetLoadsTheEightEngineFiles()
     {
-        var engine = station.Services.GetRequiredService<EngineBeltaDorice>();
+        var engine = station.Services.GetRequiredService<EngineDataService>();
 
         var data = await engine.Get(station.NewStation());
 
@@ -34,7 +34,7 @@ public class ServiceTests(StationFixture station)
         server.Start();
         var stationData = station.NewStation();
         stationData.Port = (ushort)server.Port;
-        var engine = station.Services.GetRequiredService<EngineBeltaDorice>();
+        var engine = station.Services.GetRequiredService<EngineDataService>();
 
         engine.LoadData(stationData);
         await Task.Delay(5000);

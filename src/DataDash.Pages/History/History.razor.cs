@@ -36,7 +36,7 @@ public partial class History
     public Dictionary<string, LookupList> FieldLookups { get; set; }
 
     [Inject]
-    private EngineBeltaDorice EngineBeltaDorice { get; set; }
+    private EngineDataService EngineDataService { get; set; }
 
     [Inject]
     private StationsService StationsService { get; set; }
@@ -53,7 +53,7 @@ public partial class History
             _stationData = value;
             // Fire and forget: the engine data arrives after the setter returns, and its setter
             // then fills OutputTables and the selected table off the render thread.
-            Task.Run(async () => EngineData = await EngineBeltaDorice.Get(_stationData));
+            Task.Run(async () => EngineData = await EngineDataService.Get(_stationData));
         }
     }
 

@@ -24,7 +24,7 @@ public class Lookups : ComponentBase
 {
 
     #region Services/Data stuff
-    [Inject] private EngineBeltaDorice? EngineBeltaDorice { get; set; }
+    [Inject] private EngineDataService? EngineDataService { get; set; }
     [Inject] private StationsService? StationsService { get; set; }
 
     private StationData? _stationData;
@@ -39,7 +39,7 @@ public class Lookups : ComponentBase
             // setter then fills the lists and the selection.
             Task.Run(async () =>
             {
-                return EngineData = await EngineBeltaDorice.Get(_stationData);
+                return EngineData = await EngineDataService.Get(_stationData);
             });
         }
     }

@@ -22,7 +22,7 @@ public partial class Recipes : ComponentBase {
     private ISnackbar Snackbar { get; set; }
     
     [Inject]
-    private EngineBeltaDorice EngineBeltaDorice { get; set; }
+    private EngineDataService EngineDataService { get; set; }
 
     [Inject]
     private StationsService StationsService { get; set; }
@@ -62,7 +62,7 @@ public partial class Recipes : ComponentBase {
             // Fire-and-forget: the engine data arrives later on a pool thread, and its setter
             // queues the recipe load on the renderer.
             Task.Run(async () => {
-                EngineData = await EngineBeltaDorice.Get(_stationData);
+                EngineData = await EngineDataService.Get(_stationData);
             });
         }
     }

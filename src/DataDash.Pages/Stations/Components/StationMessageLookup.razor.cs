@@ -31,7 +31,7 @@ namespace DataDash.Pages.Stations.Components
             Item = new LookupItem() { Display = "No Message Available", Background = -998881145, Color = -1};
         }
 
-        [Inject] private EngineBeltaDorice EngineBeltaDorice { get; set; }
+        [Inject] private EngineDataService EngineDataService { get; set; }
 
         [Parameter]
         public StationData StationData
@@ -42,7 +42,7 @@ namespace DataDash.Pages.Stations.Components
                 _stationData = value;
                 // The engine data is loaded off the render thread, so EngineData may still be null
                 // during the first renders and the placeholder stays visible.
-                Task.Run(async () => EngineData = await EngineBeltaDorice.Get(_stationData));
+                Task.Run(async () => EngineData = await EngineDataService.Get(_stationData));
             }
         }
 

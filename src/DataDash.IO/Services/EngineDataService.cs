@@ -4,7 +4,7 @@ using DataDash.IO.Model.Engine.Data;
 
 namespace DataDash.IO.Services;
 
-public class EngineBeltaDorice
+public class EngineDataService
 {
     private readonly ConcurrentDictionary<StationData, StationEngineData> _engineData = new();
 
