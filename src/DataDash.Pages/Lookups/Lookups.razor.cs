@@ -171,7 +171,7 @@ public class Lookups : ComponentBase
                     header.OpenComponent<MudIconButton>(16);
                     header.AddAttribute(17, "Size", Size.Large);
                     header.AddAttribute(18, "Title", "Add");
-                    header.AddAttribute(19, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
+                    header.AddAttribute(19, "Icon", Icons.Material.TwoTone.Add);
                     header.AddAttribute(20, "Color", Color.Primary);
                     header.AddAttribute(21, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, AddList));
                     header.CloseComponent();
@@ -202,7 +202,7 @@ public class Lookups : ComponentBase
                     toolbar.AddAttribute(37, "DebounceInterval", 200d);
                     toolbar.AddAttribute(38, "Placeholder", "Search");
                     toolbar.AddAttribute(39, "Adornment", Adornment.Start);
-                    toolbar.AddAttribute(40, "AdornmentIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>");
+                    toolbar.AddAttribute(40, "AdornmentIcon", Icons.Material.Filled.Search);
                     toolbar.AddAttribute(41, "IconSize", Size.Medium);
                     toolbar.AddAttribute(42, "Class", "mt-0");
                     toolbar.AddAttribute(43, "Value", SearchTerm);
@@ -210,7 +210,7 @@ public class Lookups : ComponentBase
                     toolbar.CloseComponent();
 
                     toolbar.OpenComponent<MudButton>(45);
-                    toolbar.AddAttribute(46, "StartIcon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M9.17,6H4v12l16,0V8h-8.83L9.17,6z\" opacity=\".3\"/><path d=\"M20,6h-8l-2-2H4C2.9,4,2.01,4.9,2.01,6L2,18c0,1.1,0.9,2,2,2h16c1.1,0,2-0.9,2-2V8C22,6.9,21.1,6,20,6z M20,18L4,18V6h5.17 l2,2H20V18z M18,12H6v-2h12V12z M14,16H6v-2h8V16z\"/></g>");
+                    toolbar.AddAttribute(46, "StartIcon", Icons.Material.TwoTone.Source);
                     toolbar.AddAttribute(47, "Color", Color.Primary);
                     toolbar.AddAttribute(48, "Variant", Variant.Outlined);
                     toolbar.AddAttribute(49, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenSourceDialog));
@@ -237,7 +237,7 @@ public class Lookups : ComponentBase
         builder.CloseComponent();
 
         builder.OpenComponent<MudFab>(57);
-        builder.AddAttribute(58, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
+        builder.AddAttribute(58, "StartIcon", Icons.Material.TwoTone.Add);
         builder.AddAttribute(59, "Color", Color.Primary);
         builder.AddAttribute(60, "Title", "Add");
         builder.AddAttribute(61, "Style", "position:fixed;right: 10px;bottom: 10px");

@@ -71,7 +71,7 @@ public class Stations : ComponentBase, IDisposable
         }
 
         builder.OpenComponent<MudFab>(2);
-        builder.AddAttribute(3, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>");
+        builder.AddAttribute(3, "StartIcon", Icons.Material.TwoTone.Add);
         builder.AddAttribute(4, "Color", Color.Primary);
         builder.AddAttribute(5, "Style", "position:fixed;right: 10px;bottom: 10px");
         builder.AddAttribute(6, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, AddStation));

@@ -17,9 +17,9 @@ namespace DataDash.Pages.Lookups.Components
     /// </summary>
     public class LookupItemDisplay : ComponentBase
     {
-        private const string ItemIcon = "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><g opacity=\".3\"><rect height=\"14\" width=\"14\" x=\"5\" y=\"5\"/></g><g><path d=\"M3,3v18h18V3H3z M19,19H5V5h14V19z\"/></g></g>";
-        private const string EditIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M5 18.08V19h.92l9.06-9.06-.92-.92z\" opacity=\".3\"/><path d=\"M20.71 7.04c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.2-.2-.45-.29-.71-.29s-.51.1-.7.29l-1.83 1.83 3.75 3.75 1.83-1.83zM3 17.25V21h3.75L17.81 9.94l-3.75-3.75L3 17.25zM5.92 19H5v-.92l9.06-9.06.92.92L5.92 19z\"/>";
-        private const string DeleteIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M8 9h8v10H8z\" opacity=\".3\"/><path d=\"M15.5 4l-1-1h-5l-1 1H5v2h14V4zM6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM8 9h8v10H8V9z\"/>";
+        private const string ItemIcon = Icons.Material.TwoTone.Square;
+        private const string EditIcon = Icons.Material.TwoTone.Edit;
+        private const string DeleteIcon = Icons.Material.TwoTone.Delete;
 
         private LookupItem _item;
 

@@ -12,7 +12,7 @@ public partial class StationLiveImage : ComponentBase, IDisposable
 {
     private const string RunningStatus = "System Connection Status:1";
 
-    private const string UnavailableIcon = "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><g><path d=\"M19,5v11.17l2,2V5c0-1.1-0.9-2-2-2H5.83l2,2H19z\"/><path d=\"M2.81,2.81L1.39,4.22L3,5.83V19c0,1.1,0.9,2,2,2h13.17l1.61,1.61l1.41-1.41L2.81,2.81z M5,19V7.83l7.07,7.07L11.25,16 L9,13l-3,4h8.17l2,2H5z\"/></g></g>";
+    private const string UnavailableIcon = MudBlazor.Icons.Material.Outlined.HideImage;
 
     private bool _hasImageShown = false;
 

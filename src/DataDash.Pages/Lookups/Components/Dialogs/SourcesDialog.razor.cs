@@ -14,9 +14,9 @@ namespace DataDash.Pages.Lookups.Components.Dialogs;
 /// </summary>
 public class SourcesDialog : ComponentBase
 {
-    private const string AddIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>";
+    private const string AddIcon = Icons.Material.TwoTone.Add;
 
-    private const string DeleteIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M8 9h8v10H8z\" opacity=\".3\"/><path d=\"M15.5 4l-1-1h-5l-1 1H5v2h14V4zM6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM8 9h8v10H8V9z\"/>";
+    private const string DeleteIcon = Icons.Material.TwoTone.Delete;
 
     private List<Source> _sources;
     [CascadingParameter] private MudDialogInstance MudDialog { get; set; }
