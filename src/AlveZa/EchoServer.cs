@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using System.Net.Sockets;
 using System.Threading;
 
 namespace AlveZa
@@ -17,7 +15,7 @@ namespace AlveZa
         {
             get
             {
-               return this._cServer;
+                return this._cServer;
             }
             // The setter is synchronized so two threads swapping the server cannot interleave the
             // unhook and rehook steps and leave handlers attached to the wrong instance.
@@ -32,30 +30,27 @@ namespace AlveZa
                 BaseServer.StatusUpdateEventHandler handler4 = new BaseServer.StatusUpdateEventHandler(this.cServer_StatusUpdate);
                 // Handlers are detached from the old server before the field changes, so a
                 // replaced server can no longer raise events into this object.
-                BaseServer server = this._cServer;
-                if (server != null)
+                if (this._cServer != null)
                 {
-                    server.ClientConnected -= handler;
-                    server.ClientDisConnected -= handler2;
-                    server.DataReceived -= handler3;
-                    server.StatusUpdate -= handler4;
+                    this._cServer.ClientConnected -= handler;
+                    this._cServer.ClientDisConnected -= handler2;
+                    this._cServer.DataReceived -= handler3;
+                    this._cServer.StatusUpdate -= handler4;
                 }
                 // Assigning null only detaches; StartServer and StopServer then fail because they
                 // call through cServer without a check.
                 this._cServer = value;
-                server = this._cServer;
-                if (server != null)
+                if (this._cServer != null)
                 {
-                    server.ClientConnected += handler;
-                    server.ClientDisConnected += handler2;
-                    server.DataReceived += handler3;
-                    server.StatusUpdate += handler4;
+                    this._cServer.ClientConnected += handler;
+                    this._cServer.ClientDisConnected += handler2;
+                    this._cServer.DataReceived += handler3;
+                    this._cServer.StatusUpdate += handler4;
                 }
             }
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        [AccessedThroughProperty("cServer")]
         private BaseServer _cServer;
 
         public delegate void ClientConnectedEventHandler(UserConnection sender);
@@ -190,25 +185,17 @@ namespace AlveZa
         }
 
         /// <summary>
-        /// Each forwarder reads the event field once into a local, so a subscriber removed on
+        /// Each forwarder reads the event field once, with ?.Invoke, so a subscriber removed on
         /// another thread between the null check and the call cannot cause a null invocation.
         /// </summary>
         private void cServer_ClientConnected(UserConnection sender)
         {
-            ClientConnectedEventHandler clientConnectedEvent = this.ClientConnectedEvent;
-            if (clientConnectedEvent != null)
-            {
-                clientConnectedEvent(sender);
-            }
+            this.ClientConnectedEvent?.Invoke(sender);
         }
 
         private void cServer_ClientDisConnected(UserConnection sender)
         {
-            ClientDisConnectedEventHandler clientDisConnectedEvent = this.ClientDisConnectedEvent;
-            if (clientDisConnectedEvent != null)
-            {
-                clientDisConnectedEvent(sender);
-            }
+            this.ClientDisConnectedEvent?.Invoke(sender);
         }
 
         /// <summary>
@@ -220,20 +207,12 @@ namespace AlveZa
             // Echo is per chunk exactly as the base server delivered it; no line assembly or
             // filtering happens here.
             sender.SendData(Data);
-            DataReceivedEventHandler dataReceivedEvent = this.DataReceivedEvent;
-            if (dataReceivedEvent != null)
-            {
-                dataReceivedEvent(sender, Data);
-            }
+            this.DataReceivedEvent?.Invoke(sender, Data);
         }
 
         private void cServer_StatusUpdate(string sStatus)
         {
-            StatusUpdateEventHandler statusUpdateEvent = this.StatusUpdateEvent;
-            if (statusUpdateEvent != null)
-            {
-                statusUpdateEvent(sStatus);
-            }
+            this.StatusUpdateEvent?.Invoke(sStatus);
         }
 
         public void StartServer()

@@ -1,16 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using System.Net.Sockets;
 using System.Threading;
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 
 namespace AlveZa
 {
     /// <summary>
-    /// Wraps a BaseServer on port 23 (0x17). It greets each client, can echo typing, and gathers
+    /// Wraps a BaseServer on port 23. It greets each client, can echo typing, and gathers
     /// received chunks into a per-connection line that is raised as CommandReceived when a line
     /// ending arrives.
     /// </summary>
@@ -43,28 +40,25 @@ namespace AlveZa
                 BaseServer.StatusUpdateEventHandler handler4 = new BaseServer.StatusUpdateEventHandler(this.cServer_StatusUpdate);
                 // Detach from the old server first so it cannot keep delivering into this object
                 // after the swap.
-                BaseServer server = this._cServer;
-                if (server != null)
+                if (this._cServer != null)
                 {
-                    server.ClientConnected -= handler;
-                    server.ClientDisConnected -= handler2;
-                    server.DataReceived -= handler3;
-                    server.StatusUpdate -= handler4;
+                    this._cServer.ClientConnected -= handler;
+                    this._cServer.ClientDisConnected -= handler2;
+                    this._cServer.DataReceived -= handler3;
+                    this._cServer.StatusUpdate -= handler4;
                 }
                 this._cServer = value;
-                server = this._cServer;
-                if (server != null)
+                if (this._cServer != null)
                 {
-                    server.ClientConnected += handler;
-                    server.ClientDisConnected += handler2;
-                    server.DataReceived += handler3;
-                    server.StatusUpdate += handler4;
+                    this._cServer.ClientConnected += handler;
+                    this._cServer.ClientDisConnected += handler2;
+                    this._cServer.DataReceived += handler3;
+                    this._cServer.StatusUpdate += handler4;
                 }
             }
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        [AccessedThroughProperty("cServer")]
         private BaseServer _cServer;
 
         public delegate void ClientConnectedEventHandler(UserConnection sender);
@@ -162,7 +156,7 @@ namespace AlveZa
             }
         }
 
-          public delegate void DataReceivedEventHandler(UserConnection sender, string Data);
+        public delegate void DataReceivedEventHandler(UserConnection sender, string Data);
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private DataReceivedEventHandler DataReceivedEvent;
         public event DataReceivedEventHandler DataReceived
@@ -230,21 +224,13 @@ namespace AlveZa
         /// </summary>
         private void cServer_ClientConnected(UserConnection sender)
         {
-            ClientConnectedEventHandler clientConnectedEvent = this.ClientConnectedEvent;
-            if (clientConnectedEvent != null)
-            {
-                clientConnectedEvent(sender);
-            }
+            this.ClientConnectedEvent?.Invoke(sender);
             sender.SendData(this.WelcomeMessage);
         }
 
         private void cServer_ClientDisConnected(UserConnection sender)
         {
-            ClientDisConnectedEventHandler clientDisConnectedEvent = this.ClientDisConnectedEvent;
-            if (clientDisConnectedEvent != null)
-            {
-                clientDisConnectedEvent(sender);
-            }
+            this.ClientDisConnectedEvent?.Invoke(sender);
         }
 
         /// <summary>
@@ -255,34 +241,18 @@ namespace AlveZa
         {
             // Only exact chunks "\n" and "\r" are kept from the echo; a chunk "\r\n" is echoed,
             // and line endings inside longer chunks are echoed too.
-            if (this.EchoMessage)
+            if (this.EchoMessage && Data != "\n" && Data != "\r")
             {
-                if (Data != "\n")
-                {
-                    if (Data != "\r")
-                    {
-                        sender.SendData(Data);
-                    }
-                }
+                sender.SendData(Data);
             }
             // DataReceived fires for every chunk, including line endings, before any line
             // handling.
-            DataReceivedEventHandler dataReceivedEvent = this.DataReceivedEvent;
-            if (dataReceivedEvent != null)
-            {
-                dataReceivedEvent(sender, Data);
-            }
+            this.DataReceivedEvent?.Invoke(sender, Data);
             // Chunks made only of a line ending are not appended; other chunks go into the buffer
             // whole, even if they contain line endings.
-            if (Data != "\n")
+            if (Data != "\n" && Data != "\r" && Data != "\r\n")
             {
-                if (Data != "\r")
-                {
-                    if (Data != "\r\n")
-                    {
-                        sender.sExtraData += Data;
-                    }
-                }
+                sender.sExtraData += Data;
             }
             // A line completes when a chunk ends with a line ending: a lone ending, as a
             // character-mode client sends it, or a whole line like "ls\r\n" in line mode.
@@ -299,11 +269,7 @@ namespace AlveZa
                 // pressing Enter repeatedly produces no commands.
                 if (sender.sExtraData != "")
                 {
-                    CommandReceivedEventHandler commandReceivedEvent = this.CommandReceivedEvent;
-                    if (commandReceivedEvent != null)
-                    {
-                        commandReceivedEvent(sender, sender.sExtraData);
-                    }
+                    this.CommandReceivedEvent?.Invoke(sender, sender.sExtraData);
                     // The buffer is cleared only after subscribers return; a handler that throws
                     // leaves the text in place, and it is prefixed to the next line.
                     sender.sExtraData = "";
@@ -313,11 +279,7 @@ namespace AlveZa
 
         private void cServer_StatusUpdate(string sStatus)
         {
-            StatusUpdateEventHandler statusUpdateEvent = this.StatusUpdateEvent;
-            if (statusUpdateEvent != null)
-            {
-                statusUpdateEvent(sStatus);
-            }
+            this.StatusUpdateEvent?.Invoke(sStatus);
         }
 
         public void StartServer()
@@ -336,12 +298,11 @@ namespace AlveZa
         /// </summary>
         public TelnetServer()
         {
-            
             this.EchoMessage = false;
             // The server is assigned through the property so the handlers are attached before the
             // port is set or the server started.
             this.cServer = new BaseServer();
-            this.cServer.Port = 0x17;
+            this.cServer.Port = 23;
             this.WelcomeMessage = "Welcome to my Telnet Server\r\n\r\n";
         }
     }

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using Microsoft.VisualBasic;
 
@@ -48,28 +47,24 @@ namespace AlveZa
 
         private void cServer_ClientConnected(UserConnection sender)
         {
-            ClientConnectedEventHandler ClientConnectedEvent = this.ClientConnected;
-            ClientConnectedEvent?.Invoke(sender);
+            ClientConnected?.Invoke(sender);
             sender.SendData(DateAndTime.Now.ToUniversalTime().ToString());
             cServer.CloseClient(sender);
         }
 
         private void cServer_ClientDisConnected(UserConnection sender)
         {
-            ClientDisConnectedEventHandler ClientDisConnectedEvent = this.ClientDisConnected;
-            ClientDisConnectedEvent?.Invoke(sender);
+            ClientDisConnected?.Invoke(sender);
         }
 
         private void cServer_DataReceived(UserConnection sender, string Data)
         {
-            DataReceivedEventHandler DataReceivedEvent = this.DataReceived;
-            DataReceivedEvent?.Invoke(sender, Data);
+            DataReceived?.Invoke(sender, Data);
         }
 
         private void cServer_StatusUpdate(string sStatus)
         {
-            StatusUpdateEventHandler StatusUpdateEvent = this.StatusUpdate;
-            StatusUpdateEvent?.Invoke(sStatus);
+            StatusUpdate?.Invoke(sStatus);
         }
 
         public TimeServer()

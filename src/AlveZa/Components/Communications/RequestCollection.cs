@@ -1,7 +1,5 @@
 using System;
-using System.Runtime.CompilerServices;
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 
 namespace AlveZa.Components.Communications
 {
@@ -18,7 +16,7 @@ namespace AlveZa.Components.Communications
 
         public RequestCollection()
         {
-            this.objSyncLock = RuntimeHelpers.GetObjectValue(new object());
+            this.objSyncLock = new object();
         }
 
         public new void Add(Request value)
@@ -76,27 +74,21 @@ namespace AlveZa.Components.Communications
 
         public Request ByGUID(string guid)
         {
-            unchecked
+            Request result = null;
+            // Scans from the newest entry, so with duplicate GUIDs the most recently added
+            // match wins; returns null when none match. The whole scan holds the lock, so no
+            // removal moves the entries under it.
+            lock (this.objSyncLock)
+            for (int i = this.Count - 1; i >= 0; i--)
             {
-                Request result = default(Request);
-                // Scans from the newest entry, so with duplicate GUIDs the most recently added
-                // match wins; returns null when none match. The whole scan holds the lock, so no
-                // removal moves the entries under it.
-                lock (this.objSyncLock)
-                for (int i = this.Count - 1; i >= 0; i += -1)
+                // Ordinal, case-sensitive comparison of the GUID text.
+                if (this[i].GUID.ToString() == guid)
                 {
-                    // Ordinal, case-sensitive comparison of the GUID text.
-                    if (Operators.CompareString(this[i].GUID.ToString(), guid, false) == 0)
-                    {
-                        lock (this.objSyncLock)
-                        {
-                            result = this[i];
-                        }
-                        break;
-                    }
+                    result = this[i];
+                    break;
                 }
-                return result;
             }
+            return result;
         }
 
         public new virtual void Remove(Request value)

@@ -40,7 +40,7 @@ namespace AlveZa.Components.Tags
         /// Hides the base Add so that callers passing a Tag are keyed by its Name. A duplicate name
         /// is silently ignored and the first tag is kept, not replaced.
         /// </summary>
-        public virtual new void Add(Tag value)
+        public virtual void Add(Tag value)
         {
             lock (ObjSyncLock)
             {
@@ -60,7 +60,7 @@ namespace AlveZa.Components.Tags
         /// Lookups by name go through Get, so a "TAG::" prefix is accepted and a missing name gives
         /// null rather than an exception.
         /// </summary>
-        public virtual new Tag this[string str]
+        public virtual Tag this[string str]
         {
             get
             {
@@ -68,7 +68,7 @@ namespace AlveZa.Components.Tags
             }
         }
 
-        public virtual Tag this[int idx]
+        public virtual new Tag this[int idx]
         {
             get
             {
