@@ -27,7 +27,6 @@ public partial class History
     /// </summary>
     private const string ScanItemRegex = @"((::|.)SCANITEM(::|.))(.*?)(::|\z)";
     private StationEngineData _engineData;
-    private DataSet _historyData;
     private string _id;
     private TableConfiguration _selectedTable;
 

@@ -118,8 +118,6 @@ public partial class Recipes : ComponentBase {
     
     private Dictionary<string, Dictionary<string, object>> Data { get; set; }
 
-    private string _recipeUri;
-
     private RecipeDesign RecipeDesign { get; set; }
     
     private StationEngineData EngineData {

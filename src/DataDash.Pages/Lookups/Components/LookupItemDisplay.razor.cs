@@ -91,12 +91,12 @@ namespace DataDash.Pages.Lookups.Components
         {
             builder.OpenComponent<MudListItem<string>>(0);
             builder.AddAttribute(1, "Style", ColorStyling);
-            builder.AddAttribute(2, "Dense", (object)true);
+            builder.AddAttribute(2, "Dense", true);
             builder.AddAttribute(3, "Icon", ItemIcon);
             builder.AddAttribute(4, "ChildContent", (RenderFragment)(itemBuilder =>
             {
                 itemBuilder.OpenComponent<MudStack>(5);
-                itemBuilder.AddAttribute(6, "Justify", (object)Justify.SpaceBetween);
+                itemBuilder.AddAttribute(6, "Justify", Justify.SpaceBetween);
                 itemBuilder.AddAttribute(7, "Row", true);
                 itemBuilder.AddAttribute(8, "ChildContent", (RenderFragment)(rowBuilder =>
                 {
@@ -113,14 +113,14 @@ namespace DataDash.Pages.Lookups.Components
 
                     rowBuilder.OpenComponent<MudStack>(12);
                     rowBuilder.AddAttribute(13, "Row", true);
-                    rowBuilder.AddAttribute(14, "Spacing", (object)1);
+                    rowBuilder.AddAttribute(14, "Spacing", 1);
                     rowBuilder.AddAttribute(15, "ChildContent", (RenderFragment)(buttonBuilder =>
                     {
                         buttonBuilder.OpenComponent<MudIconButton>(16);
                         buttonBuilder.AddAttribute(17, "Class", "my-4");
                         buttonBuilder.AddAttribute(18, "Title", "Edit");
                         buttonBuilder.AddAttribute(19, "Icon", EditIcon);
-                        buttonBuilder.AddAttribute(20, "Color", (object)Color.Warning);
+                        buttonBuilder.AddAttribute(20, "Color", Color.Warning);
                         buttonBuilder.AddAttribute(21, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, EditItem));
                         buttonBuilder.CloseComponent();
 
@@ -128,7 +128,7 @@ namespace DataDash.Pages.Lookups.Components
                         buttonBuilder.AddAttribute(23, "Class", "my-4");
                         buttonBuilder.AddAttribute(24, "Title", "Delete");
                         buttonBuilder.AddAttribute(25, "Icon", DeleteIcon);
-                        buttonBuilder.AddAttribute(26, "Color", (object)Color.Error);
+                        buttonBuilder.AddAttribute(26, "Color", Color.Error);
                         buttonBuilder.AddAttribute(27, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Delete));
                         buttonBuilder.CloseComponent();
                     }));
@@ -146,7 +146,7 @@ namespace DataDash.Pages.Lookups.Components
         private void AddHighlightedText(RenderTreeBuilder builder, Typo typo, string text)
         {
             builder.OpenComponent<MudText>(0);
-            builder.AddAttribute(1, "Typo", (object)typo);
+            builder.AddAttribute(1, "Typo", typo);
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(highlightBuilder =>
             {
                 highlightBuilder.OpenComponent<MudHighlighter>(3);

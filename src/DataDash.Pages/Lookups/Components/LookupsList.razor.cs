@@ -77,7 +77,7 @@ namespace DataDash.Pages.Lookups.Components
             // The selected entry is matched by its Description value. Two lists with the same
             // description would therefore both match, and renaming the selected list breaks the
             // match until the parent passes the new name.
-            builder.AddAttribute(3, "SelectedValue", (object)SelectedLookupDisplay);
+            builder.AddAttribute(3, "SelectedValue", SelectedLookupDisplay);
             builder.AddAttribute(4, "ChildContent", (RenderFragment)(listBuilder =>
             {
                 if (LookupLists == null)
@@ -91,10 +91,10 @@ namespace DataDash.Pages.Lookups.Components
                     // Keyed by the list itself, so an entry keeps its own selected state when a
                     // new list is inserted above it.
                     listBuilder.SetKey(list);
-                    listBuilder.AddAttribute(6, "IconColor", (object)Color.Primary);
+                    listBuilder.AddAttribute(6, "IconColor", Color.Primary);
                     listBuilder.AddAttribute(7, "Icon", ListIcon);
-                    listBuilder.AddAttribute(8, "Dense", (object)true);
-                    listBuilder.AddAttribute(9, "Value", (object)list.Description);
+                    listBuilder.AddAttribute(8, "Dense", true);
+                    listBuilder.AddAttribute(9, "Value", list.Description);
                     // The description is URL-encoded because it becomes a path segment. For
                     // example, "A/B list" becomes "A%2fB+list", so a slash in the name does not
                     // split the route. The item navigates on click rather than through an Href,
@@ -117,18 +117,18 @@ namespace DataDash.Pages.Lookups.Components
         {
             builder.OpenComponent<MudStack>(0);
             builder.AddAttribute(1, "Row", true);
-            builder.AddAttribute(2, "Justify", (object)Justify.SpaceBetween);
+            builder.AddAttribute(2, "Justify", Justify.SpaceBetween);
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(rowBuilder =>
             {
                 rowBuilder.OpenComponent<MudStack>(4);
-                rowBuilder.AddAttribute(5, "Spacing", (object)0);
+                rowBuilder.AddAttribute(5, "Spacing", 0);
                 rowBuilder.AddAttribute(6, "ChildContent", (RenderFragment)(textBuilder =>
                 {
                     textBuilder.OpenComponent<MudText>(7);
                     // The ellipsis style keeps a long name on one line, so it cannot push the
                     // buttons out of the row.
                     textBuilder.AddAttribute(8, "Style", EllipsisStyle);
-                    textBuilder.AddAttribute(9, "Typo", (object)Typo.h6);
+                    textBuilder.AddAttribute(9, "Typo", Typo.h6);
                     textBuilder.AddAttribute(10, "ChildContent", (RenderFragment)(nameBuilder => nameBuilder.AddContent(11, list.Description)));
                     textBuilder.CloseComponent();
 
@@ -138,7 +138,7 @@ namespace DataDash.Pages.Lookups.Components
                     {
                         subheaderBuilder.OpenComponent<MudText>(15);
                         subheaderBuilder.AddAttribute(16, "Style", EllipsisStyle + "color: dimgray");
-                        subheaderBuilder.AddAttribute(17, "Typo", (object)Typo.subtitle2);
+                        subheaderBuilder.AddAttribute(17, "Typo", Typo.subtitle2);
                         subheaderBuilder.AddAttribute(18, "ChildContent", (RenderFragment)(countBuilder =>
                         {
                             // A null or empty Items collection both show "No Items". For example,
@@ -161,7 +161,7 @@ namespace DataDash.Pages.Lookups.Components
                     buttonBuilder.AddAttribute(24, "Class", "my-4");
                     buttonBuilder.AddAttribute(25, "Title", "Edit");
                     buttonBuilder.AddAttribute(26, "Icon", EditIcon);
-                    buttonBuilder.AddAttribute(27, "Color", (object)Color.Warning);
+                    buttonBuilder.AddAttribute(27, "Color", Color.Warning);
                     // The lambda captures the list variable of this iteration, so each button
                     // edits or deletes only its own row's list.
                     buttonBuilder.AddAttribute(28, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Edit(list)));
@@ -171,7 +171,7 @@ namespace DataDash.Pages.Lookups.Components
                     buttonBuilder.AddAttribute(30, "Class", "my-4");
                     buttonBuilder.AddAttribute(31, "Title", "Delete");
                     buttonBuilder.AddAttribute(32, "Icon", DeleteIcon);
-                    buttonBuilder.AddAttribute(33, "Color", (object)Color.Error);
+                    buttonBuilder.AddAttribute(33, "Color", Color.Error);
                     buttonBuilder.AddAttribute(34, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(list)));
                     buttonBuilder.CloseComponent();
                 }));

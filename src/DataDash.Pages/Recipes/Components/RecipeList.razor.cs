@@ -152,7 +152,7 @@ namespace DataDash.Pages.Recipes.Components
                         // Passing Model as the selected value highlights the open recipe. This
                         // works because each item's Value is its name, and each item is keyed by
                         // it, so a reordered item keeps its own selected state.
-                        listPaper.AddAttribute(18, "SelectedValue", (object)Model);
+                        listPaper.AddAttribute(18, "SelectedValue", Model);
                         listPaper.AddAttribute(19, "Style", "height: 85vh; overflow-y: scroll");
                         listPaper.AddAttribute(20, "ChildContent", (RenderFragment)(list =>
                         {
@@ -179,8 +179,8 @@ namespace DataDash.Pages.Recipes.Components
             list.SetKey(recipeName);
             list.AddAttribute(22, "IconColor", Color.Primary);
             list.AddAttribute(23, "Icon", RecipeIcon);
-            list.AddAttribute(24, "Dense", (bool?)true);
-            list.AddAttribute(25, "Value", (object)recipeName);
+            list.AddAttribute(24, "Dense", true);
+            list.AddAttribute(25, "Value", recipeName);
             // recipeName is captured per item, so each click opens its own recipe rather than the
             // last one rendered.
             list.AddAttribute(26, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Navigate(recipeName)));

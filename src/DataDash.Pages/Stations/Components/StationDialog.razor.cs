@@ -70,7 +70,7 @@ public partial class StationDialog : ComponentBase
             MudDialog?.Close();
             Snackbar.Add($"Station {(added ? "Added" : "Updated")}!", Severity.Success);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             Snackbar.Add("Unable to update Station!", Severity.Error);
         }

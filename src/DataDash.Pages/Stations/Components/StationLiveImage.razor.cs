@@ -128,9 +128,8 @@ public partial class StationLiveImage : ComponentBase, IDisposable
                 divName,
                 buffer);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-
         }
     }
 }
