@@ -24,28 +24,28 @@ namespace AlveZa
             {
                 // Fresh delegates are built on each set; removal still works because delegates
                 // bound to the same target and method compare equal.
-                BaseServer.ClientConnectedEventHandler handler = new BaseServer.ClientConnectedEventHandler(this.cServer_ClientConnected);
-                BaseServer.ClientDisConnectedEventHandler handler2 = new BaseServer.ClientDisConnectedEventHandler(this.cServer_ClientDisConnected);
-                BaseServer.DataReceivedEventHandler handler3 = new BaseServer.DataReceivedEventHandler(this.cServer_DataReceived);
-                BaseServer.StatusUpdateEventHandler handler4 = new BaseServer.StatusUpdateEventHandler(this.cServer_StatusUpdate);
+                BaseServer.ClientConnectedEventHandler clientConnected = new BaseServer.ClientConnectedEventHandler(this.cServer_ClientConnected);
+                BaseServer.ClientDisConnectedEventHandler clientDisConnected = new BaseServer.ClientDisConnectedEventHandler(this.cServer_ClientDisConnected);
+                BaseServer.DataReceivedEventHandler dataReceived = new BaseServer.DataReceivedEventHandler(this.cServer_DataReceived);
+                BaseServer.StatusUpdateEventHandler statusUpdate = new BaseServer.StatusUpdateEventHandler(this.cServer_StatusUpdate);
                 // Handlers are detached from the old server before the field changes, so a
                 // replaced server can no longer raise events into this object.
                 if (this._cServer != null)
                 {
-                    this._cServer.ClientConnected -= handler;
-                    this._cServer.ClientDisConnected -= handler2;
-                    this._cServer.DataReceived -= handler3;
-                    this._cServer.StatusUpdate -= handler4;
+                    this._cServer.ClientConnected -= clientConnected;
+                    this._cServer.ClientDisConnected -= clientDisConnected;
+                    this._cServer.DataReceived -= dataReceived;
+                    this._cServer.StatusUpdate -= statusUpdate;
                 }
                 // Assigning null only detaches; StartServer and StopServer then fail because they
                 // call through cServer without a check.
                 this._cServer = value;
                 if (this._cServer != null)
                 {
-                    this._cServer.ClientConnected += handler;
-                    this._cServer.ClientDisConnected += handler2;
-                    this._cServer.DataReceived += handler3;
-                    this._cServer.StatusUpdate += handler4;
+                    this._cServer.ClientConnected += clientConnected;
+                    this._cServer.ClientDisConnected += clientDisConnected;
+                    this._cServer.DataReceived += dataReceived;
+                    this._cServer.StatusUpdate += statusUpdate;
                 }
             }
         }

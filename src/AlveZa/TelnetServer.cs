@@ -34,26 +34,26 @@ namespace AlveZa
             [MethodImpl(MethodImplOptions.Synchronized)]
             set
             {
-                BaseServer.ClientConnectedEventHandler handler = new BaseServer.ClientConnectedEventHandler(this.cServer_ClientConnected);
-                BaseServer.ClientDisConnectedEventHandler handler2 = new BaseServer.ClientDisConnectedEventHandler(this.cServer_ClientDisConnected);
-                BaseServer.DataReceivedEventHandler handler3 = new BaseServer.DataReceivedEventHandler(this.cServer_DataReceived);
-                BaseServer.StatusUpdateEventHandler handler4 = new BaseServer.StatusUpdateEventHandler(this.cServer_StatusUpdate);
+                BaseServer.ClientConnectedEventHandler clientConnected = new BaseServer.ClientConnectedEventHandler(this.cServer_ClientConnected);
+                BaseServer.ClientDisConnectedEventHandler clientDisConnected = new BaseServer.ClientDisConnectedEventHandler(this.cServer_ClientDisConnected);
+                BaseServer.DataReceivedEventHandler dataReceived = new BaseServer.DataReceivedEventHandler(this.cServer_DataReceived);
+                BaseServer.StatusUpdateEventHandler statusUpdate = new BaseServer.StatusUpdateEventHandler(this.cServer_StatusUpdate);
                 // Detach from the old server first so it cannot keep delivering into this object
                 // after the swap.
                 if (this._cServer != null)
                 {
-                    this._cServer.ClientConnected -= handler;
-                    this._cServer.ClientDisConnected -= handler2;
-                    this._cServer.DataReceived -= handler3;
-                    this._cServer.StatusUpdate -= handler4;
+                    this._cServer.ClientConnected -= clientConnected;
+                    this._cServer.ClientDisConnected -= clientDisConnected;
+                    this._cServer.DataReceived -= dataReceived;
+                    this._cServer.StatusUpdate -= statusUpdate;
                 }
                 this._cServer = value;
                 if (this._cServer != null)
                 {
-                    this._cServer.ClientConnected += handler;
-                    this._cServer.ClientDisConnected += handler2;
-                    this._cServer.DataReceived += handler3;
-                    this._cServer.StatusUpdate += handler4;
+                    this._cServer.ClientConnected += clientConnected;
+                    this._cServer.ClientDisConnected += clientDisConnected;
+                    this._cServer.DataReceived += dataReceived;
+                    this._cServer.StatusUpdate += statusUpdate;
                 }
             }
         }

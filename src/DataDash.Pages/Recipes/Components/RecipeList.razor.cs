@@ -96,12 +96,12 @@ namespace DataDash.Pages.Recipes.Components
         /// </summary>
         private async Task<bool> ConfirmLeaveRecipe(string recipeName)
         {
-            DialogParameters params_ = new DialogParameters();
-            params_.Add("ContentText", $"{recipeName} has unsaved changes, are you sure you want to abandon them?");
-            params_.Add("ButtonText", "Abandon");
-            params_.Add("Color", Color.Primary);
+            var parameters = new DialogParameters();
+            parameters.Add("ContentText", $"{recipeName} has unsaved changes, are you sure you want to abandon them?");
+            parameters.Add("ButtonText", "Abandon");
+            parameters.Add("Color", Color.Primary);
 
-            var dialog = await DialogService.ShowAsync<SimpleDialog>("Abandon Changes?", params_);
+            var dialog = await DialogService.ShowAsync<SimpleDialog>("Abandon Changes?", parameters);
             var result = await dialog.Result;
 
             return !result.Canceled;
