@@ -18,7 +18,7 @@ public static class StationDataHelper
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
-            client!.BaseAddress = new Uri("http://" + stationData.Address + ":" + stationData.Port);
+            client.BaseAddress = new Uri("http://" + stationData.Address + ":" + stationData.Port);
             var response = await client.GetAsync("/GetData?Table=" + tableName
                                                  + (page.HasValue ? $"&PageNumber={page}" : "")
                                                  + (pageSize.HasValue ? $"&RowsPerPage={pageSize}" : "")
@@ -57,7 +57,7 @@ public static class StationDataHelper
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
-            client!.BaseAddress = new Uri("http://" + stationData.Address + ":" + stationData.Port);
+            client.BaseAddress = new Uri("http://" + stationData.Address + ":" + stationData.Port);
             var response = await client.GetAsync("/GetRowCount?Table=" + tableName
                                                  + (criterion != null && criterion.Count > 0
                                                      ? $"&Criteria={criterion}"
@@ -87,7 +87,7 @@ public static class StationDataHelper
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
-            client!.BaseAddress = new Uri($"http://{stationData.Address}:{stationData.Port}");
+            client.BaseAddress = new Uri($"http://{stationData.Address}:{stationData.Port}");
             var colArray = columns as string[] ?? columns.ToArray();
             var response = await client.GetAsync("/SetData?Table=" + tableName + "&" + string.Join("&",
                 columns.Select((field, index) => new Tuple<string, object?, object>(field, oldData?[index], newData[index]))
@@ -117,7 +117,7 @@ public static class StationDataHelper
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
-            client!.BaseAddress = new Uri($"http://{stationData.Address}:{stationData.Port}");
+            client.BaseAddress = new Uri($"http://{stationData.Address}:{stationData.Port}");
             var response = await client.GetAsync("/DeleteData?Table=" + tableName + "&" + string.Join("&",
                 columns.Select((field, index) => new Tuple<string, object>(field, oldData[index]))
                     .Where(tup => tup.Item2?.GetType() != typeof(DateTime))

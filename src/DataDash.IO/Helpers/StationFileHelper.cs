@@ -47,7 +47,7 @@ public static class StationFileHelper
         client.Timeout = TimeSpan.FromSeconds(StationImageHelper.SettingsService.Settings.TimeoutSeconds);
         try
         {
-            client!.BaseAddress = new Uri("http://" + stationData.Address + ":" + stationData.Port);
+            client.BaseAddress = new Uri("http://" + stationData.Address + ":" + stationData.Port);
             var response = await client.GetAsync("/GetFile?Path=" + (prefixConfig ? ConfigPrefix : "") +
                                                  filePath +
                                                  "&Type=Raw");
@@ -82,7 +82,7 @@ public static class StationFileHelper
 
     public static async Task<bool> PutFile(StationData stationData, string fileName, byte[] bytes)
     {
-        using TcpClient client = new TcpClient(stationData.Address, (int)stationData.Port);
+        using TcpClient client = new TcpClient(stationData.Address, stationData.Port);
         client.SendTimeout = StationImageHelper.SettingsService.Settings.TimeoutSeconds * 1000;
         client.ReceiveTimeout = StationImageHelper.SettingsService.Settings.TimeoutSeconds * 1000;
         try

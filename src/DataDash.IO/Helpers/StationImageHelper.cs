@@ -106,7 +106,7 @@ public static class StationImageHelper
 
         try
         {
-            await client.ConnectAsync(stationData.Address, (int)stationData.Port);
+            await client.ConnectAsync(stationData.Address, stationData.Port);
             await using var networkStream = client.GetStream();
 
             var br = new BinaryReader(networkStream);

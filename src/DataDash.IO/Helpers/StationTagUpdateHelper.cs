@@ -115,7 +115,7 @@ public static class StationTagUpdateHelper
     private static async Task<TagGroup?> ReadTagGroupAsync(StationData stationData, XmlTagGroup tagGroup)
     {
         using TcpClient client = new();
-        await client.ConnectAsync(stationData.Address, (int)stationData.Port);
+        await client.ConnectAsync(stationData.Address, stationData.Port);
 
         await using var clientStream = client.GetStream();
         var requestMsg = Encoding.UTF8.GetBytes(RequestText(tagGroup.GroupName));

@@ -123,7 +123,7 @@ public partial class StationLiveImage : ComponentBase, IDisposable
                 await InvokeAsync(StateHasChanged);
             }
             
-            await JS!.InvokeVoidAsync(
+            await JS.InvokeVoidAsync(
                 "setImage",
                 divName,
                 buffer);

@@ -135,7 +135,7 @@ public class LookupEditDialog : ComponentBase
             stack.AddAttribute(9, "Row", true);
             // The cast to the nullable type is required because the attribute value must match the
             // parameter's declared type.
-            stack.AddAttribute(10, "Justify", (Justify?)Justify.SpaceEvenly);
+            stack.AddAttribute(10, "Justify", Justify.SpaceEvenly);
             stack.AddAttribute(11, "ChildContent",
                 (RenderFragment)(row => BuildColorRow(row, "Text Color", TextColor, ForegroundChanged)));
             stack.CloseComponent();

@@ -96,7 +96,7 @@ public class SourcesDialog : ComponentBase
         {
             content.OpenComponent<MudStack>(2);
             content.AddAttribute(3, "Row", true);
-            content.AddAttribute(4, "Justify", (Justify?)Justify.SpaceBetween);
+            content.AddAttribute(4, "Justify", Justify.SpaceBetween);
             content.AddAttribute(5, "ChildContent", (RenderFragment)(header =>
             {
                 header.OpenComponent<MudText>(6);
@@ -130,7 +130,7 @@ public class SourcesDialog : ComponentBase
                     // not by source.
                     list.OpenComponent<MudStack>(19);
                     list.AddAttribute(20, "Row", true);
-                    list.AddAttribute(21, "Justify", (Justify?)Justify.SpaceBetween);
+                    list.AddAttribute(21, "Justify", Justify.SpaceBetween);
                     list.AddAttribute(22, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<MudListItem<string>>(23);
