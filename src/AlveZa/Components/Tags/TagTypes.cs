@@ -37,7 +37,7 @@ namespace AlveZa.Components.Tags
 
         private object ObjSyncLock = new object();
         /// <summary>
-        /// Hides the base Add so that callers passing a Tag are keyed by its Name. A duplicate name
+        /// Overloads the base Add so that callers passing a Tag are keyed by its Name. A duplicate name
         /// is silently ignored and the first tag is kept, not replaced.
         /// </summary>
         public virtual void Add(Tag value)
