@@ -18,8 +18,6 @@ namespace DataDash.Pages.Lookups.Components
     public class LookupItemDisplay : ComponentBase
     {
         private const string ItemIcon = Icons.Material.TwoTone.Square;
-        private const string EditIcon = Icons.Material.TwoTone.Edit;
-        private const string DeleteIcon = Icons.Material.TwoTone.Delete;
 
         private LookupItem _item;
 
@@ -119,7 +117,7 @@ namespace DataDash.Pages.Lookups.Components
                         buttonBuilder.OpenComponent<MudIconButton>(16);
                         buttonBuilder.AddAttribute(17, "Class", "my-4");
                         buttonBuilder.AddAttribute(18, "Title", "Edit");
-                        buttonBuilder.AddAttribute(19, "Icon", EditIcon);
+                        buttonBuilder.AddAttribute(19, "Icon", Icons.Material.TwoTone.Edit);
                         buttonBuilder.AddAttribute(20, "Color", Color.Warning);
                         buttonBuilder.AddAttribute(21, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, EditItem));
                         buttonBuilder.CloseComponent();
@@ -127,7 +125,7 @@ namespace DataDash.Pages.Lookups.Components
                         buttonBuilder.OpenComponent<MudIconButton>(22);
                         buttonBuilder.AddAttribute(23, "Class", "my-4");
                         buttonBuilder.AddAttribute(24, "Title", "Delete");
-                        buttonBuilder.AddAttribute(25, "Icon", DeleteIcon);
+                        buttonBuilder.AddAttribute(25, "Icon", Icons.Material.TwoTone.Delete);
                         buttonBuilder.AddAttribute(26, "Color", Color.Error);
                         buttonBuilder.AddAttribute(27, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Delete));
                         buttonBuilder.CloseComponent();

@@ -18,8 +18,6 @@ namespace DataDash.Pages.Lookups.Components
     public class LookupsList : ComponentBase
     {
         private const string ListIcon = Icons.Material.TwoTone.Notes;
-        private const string EditIcon = Icons.Material.TwoTone.Edit;
-        private const string DeleteIcon = Icons.Material.TwoTone.Delete;
         private const string EllipsisStyle = "white-space: nowrap;overflow: hidden;text-overflow: ellipsis;";
 
         [Parameter]
@@ -160,7 +158,7 @@ namespace DataDash.Pages.Lookups.Components
                     buttonBuilder.OpenComponent<MudIconButton>(23);
                     buttonBuilder.AddAttribute(24, "Class", "my-4");
                     buttonBuilder.AddAttribute(25, "Title", "Edit");
-                    buttonBuilder.AddAttribute(26, "Icon", EditIcon);
+                    buttonBuilder.AddAttribute(26, "Icon", Icons.Material.TwoTone.Edit);
                     buttonBuilder.AddAttribute(27, "Color", Color.Warning);
                     // The lambda captures the list variable of this iteration, so each button
                     // edits or deletes only its own row's list.
@@ -170,7 +168,7 @@ namespace DataDash.Pages.Lookups.Components
                     buttonBuilder.OpenComponent<MudIconButton>(29);
                     buttonBuilder.AddAttribute(30, "Class", "my-4");
                     buttonBuilder.AddAttribute(31, "Title", "Delete");
-                    buttonBuilder.AddAttribute(32, "Icon", DeleteIcon);
+                    buttonBuilder.AddAttribute(32, "Icon", Icons.Material.TwoTone.Delete);
                     buttonBuilder.AddAttribute(33, "Color", Color.Error);
                     buttonBuilder.AddAttribute(34, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Delete(list)));
                     buttonBuilder.CloseComponent();

@@ -16,10 +16,7 @@ namespace DataDash.Pages.Recipes.Components
     /// </summary>
     public class RecipeList : ComponentBase
     {
-        private const string SearchIcon = Icons.Material.Filled.Search;
         private const string RecipeIcon = Icons.Material.TwoTone.ListAlt;
-        private const string CopyIcon = Icons.Material.TwoTone.ContentCopy;
-        private const string DeleteIcon = Icons.Material.TwoTone.Delete;
         private const string TextStyle = "white-space: nowrap;overflow: hidden;text-overflow: ellipsis;max-width:200px;";
         private const string SubTextStyle = "white-space: nowrap;overflow: hidden;text-overflow: ellipsis;color: dimgray;max-width:200px;";
 
@@ -133,7 +130,7 @@ namespace DataDash.Pages.Recipes.Components
                 paper.AddAttribute(4, "DebounceInterval", 200d);
                 paper.AddAttribute(5, "Placeholder", "Search");
                 paper.AddAttribute(6, "Adornment", Adornment.Start);
-                paper.AddAttribute(7, "AdornmentIcon", SearchIcon);
+                paper.AddAttribute(7, "AdornmentIcon", Icons.Material.Filled.Search);
                 paper.AddAttribute(8, "IconSize", Size.Medium);
                 paper.AddAttribute(9, "Class", "px-4 mb-2");
                 paper.AddAttribute(10, "Value", SearchTerm);
@@ -239,7 +236,7 @@ namespace DataDash.Pages.Recipes.Components
                         buttons.AddAttribute(60, "Class", "my-4");
                         buttons.AddAttribute(61, "Color", Color.Info);
                         buttons.AddAttribute(62, "Title", "Copy");
-                        buttons.AddAttribute(63, "Icon", CopyIcon);
+                        buttons.AddAttribute(63, "Icon", Icons.Material.TwoTone.ContentCopy);
                         // Copy and delete are passed to the parent by name. A null callback would
                         // throw on click.
                         buttons.AddAttribute(64, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyRecipe.Invoke(recipeName)));
@@ -249,7 +246,7 @@ namespace DataDash.Pages.Recipes.Components
                         buttons.AddAttribute(67, "Class", "my-4");
                         buttons.AddAttribute(68, "Color", Color.Error);
                         buttons.AddAttribute(69, "Title", "Delete");
-                        buttons.AddAttribute(70, "Icon", DeleteIcon);
+                        buttons.AddAttribute(70, "Icon", Icons.Material.TwoTone.Delete);
                         buttons.AddAttribute(71, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteRecipe.Invoke(recipeName)));
                         buttons.CloseComponent();
                     }));

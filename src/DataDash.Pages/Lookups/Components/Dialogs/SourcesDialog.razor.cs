@@ -14,10 +14,6 @@ namespace DataDash.Pages.Lookups.Components.Dialogs;
 /// </summary>
 public class SourcesDialog : ComponentBase
 {
-    private const string AddIcon = Icons.Material.TwoTone.Add;
-
-    private const string DeleteIcon = Icons.Material.TwoTone.Delete;
-
     private List<Source> _sources;
     [CascadingParameter] private MudDialogInstance MudDialog { get; set; }
 
@@ -106,7 +102,7 @@ public class SourcesDialog : ComponentBase
                 header.AddMarkupContent(10, "\r\n            ");
                 header.OpenComponent<MudIconButton>(11);
                 header.AddAttribute(12, "Size", Size.Large);
-                header.AddAttribute(13, "Icon", AddIcon);
+                header.AddAttribute(13, "Icon", Icons.Material.TwoTone.Add);
                 header.AddAttribute(14, "Color", Color.Primary);
                 header.AddAttribute(15, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, AddSource));
                 header.CloseComponent();
@@ -149,7 +145,7 @@ public class SourcesDialog : ComponentBase
                         row.AddMarkupContent(30, "\r\n                        ");
                         row.OpenComponent<MudIconButton>(31);
                         row.AddAttribute(32, "Class", "my-4");
-                        row.AddAttribute(33, "Icon", DeleteIcon);
+                        row.AddAttribute(33, "Icon", Icons.Material.TwoTone.Delete);
                         row.AddAttribute(34, "Color", Color.Error);
                         // Removes by the captured instance, not by index, so it stays correct
                         // after rows shift.
